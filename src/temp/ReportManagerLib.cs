@@ -11,7 +11,7 @@ using System.Web.UI;
 
 namespace ReportManagerLib
 {
-    public class HrReport : BusinessBase
+    public partial class HrReport : BusinessBase
     {
         #region 人力资源统计
 

@@ -3,10 +3,11 @@ using System.Data.SqlClient;
 using System.Data;
 using COSystemLib;
 using COSystemLib.Base;
+using BPMWorkFlow = COSystemLib.BPMWorkFlow;
 
 namespace ReportManagerLib
 {
-    public class HrReport : BusinessBase
+    public partial class HrReport : BusinessBase
     {
 
         #region 行政综合

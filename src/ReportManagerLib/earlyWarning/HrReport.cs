@@ -20,11 +20,6 @@ namespace ReportManagerLib
             return sb.ToString();
         }
 
-        private static string SqlText(string value)
-        {
-            return (value ?? "").Replace("'", "''");
-        }
-
         /**
          * 员工年龄分段统计
          */

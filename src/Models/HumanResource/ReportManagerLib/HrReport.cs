@@ -7,7 +7,6 @@ using System.Text;
 using COSystemLib;
 using COSystemLib.Base;
 using COSystemLib.Ado;
-using COSystemLib.Cache;
 namespace ReportManagerLib
 {
     public partial class HrReport: COSystemLib.BusinessBase

@@ -6,8 +6,6 @@ using System.Data;
 using System.Web;
 using COSystemLib.Base;
 using COSystemLib.Ado;
-using COSystemLib.Managers;
-using COSystemLib.Logic;
 namespace ReportManagerLib
 {
     /// <summary>
@@ -605,14 +603,6 @@ t.paramValueName As insuranceTypeName,F.ParamValueName WorkTypeName, Case when  
             DataTable dt = new DataTable();
             DataSource.Query_Page(TableOrViewName, ColumnName, OrderByColumn, Condition, PageSize, PageIndex, isAscending, out dt);
             return dt;
-        }
-
-        /// <summary>
-        /// 转义SQL字符串中的单引号
-        /// </summary>
-        private static string SqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
         }
     }
 }

@@ -7,7 +7,7 @@ using COSystemLib.Base;
 
 namespace ReportManagerLib
 {
-	public class HrReport: BusinessBase
+	public partial class HrReport: BusinessBase
 	{
 		public HrReport() : base( "System_Department" )
 		{
