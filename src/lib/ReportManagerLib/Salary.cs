@@ -50,9 +50,9 @@ namespace ReportManagerLib
 
             string nowmonth =nowdate.Month.ToString()  ;
             string sql = " select * into #temp from ( \n" +
-                " select userid,newdepdate as dealdate,2 as type,2 as status from hr_changedetail where typeid=2 and newdepdate<'" + year + "-" + nowmonth + "-1' union \n" +
-                " select userid,nowdepdate as dealdate,4 as type,3 as status from hr_changedetail where typeid=4 and nowdepdate<'" + year + "-" + nowmonth + "-1' union \n" +
-                " select userid,newdepdate as dealdate,5 as type,userstatus as status from hr_changedetail where typeid=5 and newdepdate<'" + year + "-" + nowmonth + "-1' ) z \n" +
+                " select userid,newdepdate as dealdate,2 as type,2 as status from hr_changedetail where typeid=2 and newdepdate<'" + nowdate.Year + "-" + nowmonth + "-1' union \n" +
+                " select userid,nowdepdate as dealdate,4 as type,3 as status from hr_changedetail where typeid=4 and nowdepdate<'" + nowdate.Year + "-" + nowmonth + "-1' union \n" +
+                " select userid,newdepdate as dealdate,5 as type,userstatus as status from hr_changedetail where typeid=5 and newdepdate<'" + nowdate.Year + "-" + nowmonth + "-1' ) z \n" +
                 " SELECT A.*,B.UserName,B.PostTitle,b.bankcode,case when c.layer=1 then C.DepartmentName else t.departmentName end as departmentName, \n" +
                 " D.paramValueName as PostName,d.orderId,dbo.F_GetSplitDepartmentByType(c1.AncestorID+c1.DepartmentID,'|',2,1) NewDepartment,c1.FinanceArea,\n" +
                 " case when (b.bankcode=null or b.bankcode='') then 2 else isNull(f.paytype,1) end as paytype,isNull(f.IsPay,1) as isPay,B.salaryaccountset FROM  HR_Salary A WITH(NOLOCK) \n" +
@@ -354,9 +354,9 @@ namespace ReportManagerLib
 
             string nowmonth =nowdate.Month.ToString()  ;
             string sql = " select * into #temp from ( \n" +
-                " select userid,newdepdate as dealdate,2 as type,2 as status from hr_changedetail where typeid=2 and newdepdate<'" + year + "-" + nowmonth + "-1' union \n" +
-                " select userid,nowdepdate as dealdate,4 as type,3 as status from hr_changedetail where typeid=4 and nowdepdate<'" + year + "-" + nowmonth + "-1' union \n" +
-                " select userid,newdepdate as dealdate,5 as type,userstatus as status from hr_changedetail where typeid=5 and newdepdate<'" + year + "-" + nowmonth + "-1' ) z \n" +
+                " select userid,newdepdate as dealdate,2 as type,2 as status from hr_changedetail where typeid=2 and newdepdate<'" + nowdate.Year + "-" + nowmonth + "-1' union \n" +
+                " select userid,nowdepdate as dealdate,4 as type,3 as status from hr_changedetail where typeid=4 and nowdepdate<'" + nowdate.Year + "-" + nowmonth + "-1' union \n" +
+                " select userid,newdepdate as dealdate,5 as type,userstatus as status from hr_changedetail where typeid=5 and newdepdate<'" + nowdate.Year + "-" + nowmonth + "-1' ) z \n" +
                 " SELECT A.*,B.UserName,B.PostTitle,b.bankcode,case when c.layer=1 then C.DepartmentName else t.departmentName end as departmentName, \n" +
                 " D.paramValueName as PostName,d.orderId,dbo.F_GetSplitDepartmentByType(c1.AncestorID+c1.DepartmentID,'|',2,1) NewDepartment,c1.FinanceArea,\n" +
                 " case when (b.bankcode=null or b.bankcode='') then 2 else isNull(f.paytype,1) end as paytype,isNull(f.IsPay,1) as isPay,B.salaryaccountset FROM  HR_Salary A WITH(NOLOCK) \n" +
