@@ -203,7 +203,9 @@ namespace ReportManagerLib.Tests
         [Fact]
         public void StaffQueryAndProceduresTakeTheUserAndParameters()
         {
-            HttpContextSession(Login());
+            System.Web.HttpContext context = Login();
+            context.Session["ManageDepartmentsID"] = "3";
+            context.Session["OrderByType"] = "1";
             HrReport hr = new HrReport();
             hr.query(" and a.UserName='甲'", "7");
             Assert.Contains(" WHERE 1=1  and a.UserName='甲' And Exists(Select 1 From System_UserDepartmentRight DR WITH(NOLOCK) Where DR.UserID=7 And DR.DepartmentID=A.DepartmentID) \n And A.isDifficulty in (-1,1,2,3)  ORDER BY A.OrderID,", Sql);
@@ -218,12 +220,6 @@ namespace ReportManagerLib.Tests
 
             Table("HR_WorkCheckType", "WorkCheckName,KindID", Row("事假", "3"), Row("病假", "3"));
             Assert.Equal(2, hr.GetLeaveType().Rows.Count);
-        }
-
-        private static void HttpContextSession(System.Web.HttpContext context)
-        {
-            context.Session["ManageDepartmentsID"] = "3";
-            context.Session["OrderByType"] = "1";
         }
     }
 }
