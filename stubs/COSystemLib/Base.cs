@@ -57,15 +57,7 @@ namespace COSystemLib.Base
         /// </summary>
         public static ParameterList Hashtable2Pl(Hashtable ht)
         {
-            ParameterList pl = new ParameterList();
-            if (ht != null)
-            {
-                foreach (DictionaryEntry de in ht)
-                {
-                    pl.addParameter(de.Key.ToString(), "".Equals(de.Value) ? null : de.Value);
-                }
-            }
-            return pl;
+            return ToParameterList(ht, true);
         }
 
         /// <summary>
@@ -73,12 +65,17 @@ namespace COSystemLib.Base
         /// </summary>
         public static ParameterList Hashtable2PlNoTrans(Hashtable ht)
         {
+            return ToParameterList(ht, false);
+        }
+
+        private static ParameterList ToParameterList(Hashtable ht, bool emptyToNull)
+        {
             ParameterList pl = new ParameterList();
             if (ht != null)
             {
                 foreach (DictionaryEntry de in ht)
                 {
-                    pl.addParameter(de.Key.ToString(), de.Value);
+                    pl.addParameter(de.Key.ToString(), emptyToNull && "".Equals(de.Value) ? null : de.Value);
                 }
             }
             return pl;
