@@ -102,6 +102,14 @@ namespace COSystemLib
                 }
             }
             LastSql = procName + " " + string.Join(", ", args.ToArray());
+            return ProcResult(procName);
+        }
+
+        /// <summary>
+        /// 存储过程的结果：以过程名存放的表的副本，没有时为 null
+        /// </summary>
+        private static DataTable ProcResult(string procName)
+        {
             DataTable table = Table(procName);
             return table == null ? null : table.Copy();
         }
@@ -121,8 +129,7 @@ namespace COSystemLib
             if (!text.StartsWith("select", StringComparison.OrdinalIgnoreCase))
             {
                 // 存储过程调用：过程名 参数,...
-                DataTable proc = Table(text.Split(new char[] { ' ', '\t', '\r', '\n' })[0]);
-                return proc == null ? null : proc.Copy();
+                return ProcResult(text.Split(new char[] { ' ', '\t', '\r', '\n' })[0]);
             }
 
             Match match = SelectPattern.Match(text);
