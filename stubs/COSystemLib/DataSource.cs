@@ -2,7 +2,8 @@
 // 这里没有 SQL Server，也不重建它的 T-SQL、存储过程和函数：
 //   - 数据库是调用方填好的内存 DataSet（DataSource.Database），表名与 SQL Server 中相同；
 //   - 单表 select（字段列表、where、order by）由该表回答，存储过程的结果是以过程名存放的表；
-//   - 其余语句（联接、union、分组、聚合、多语句、declare 批处理）超出替身的范围，回答为没有行；
+//   - 字段全是聚合、没有 group by 的 select 与 SQL Server 一样回答一行，读不懂时各值为 NULL；
+//   - 其余语句（联接、union、分组、多语句、declare 批处理）超出替身的范围，回答为没有行；
 //   - LastSql 保存最后收到的语句，或存储过程名及其参数值。
 using System;
 using System.Collections.Generic;
@@ -33,6 +34,10 @@ namespace COSystemLib
             @"^select\s+(?<list>.+?)\s+from\s+(?<table>[\w\[\]\.#]+)(\s*\(\s*nolock\s*\))?" +
             @"(\s+(as\s+)?(?!where\b|order\b|with\b)(?<alias>\w+))?(\s*with\s*\(\s*nolock\s*\))?" +
             @"(?<rest>(\s+(where|order\s+by)\b.*)?)\s*$", IC);
+
+        // 聚合字段：[名称=][ISNULL(]sum|count|avg|min|max(参数)[,默认值)][ as 名称]
+        private static readonly Regex AggregateItem = new Regex(
+            @"^((?<n>\w+)\s*=\s*)?(?<i>isnull\s*\(\s*)?(?<f>sum|count|avg|min|max)\s*\((?<arg>[^()]+)\)(?(i)\s*,(?<d>[^()]+)\))(\s+as\s+(?<n>\w+))?$", IC);
 
         public static ReturnCode Query(string sql, ParameterList pl, DataTable dt)
         {
@@ -134,22 +139,27 @@ namespace COSystemLib
 
             Match match = SelectPattern.Match(text);
             DataTable source = match.Success ? Table(match.Groups["table"].Value) : null;
+            // 字段全是聚合、没有 group by：与 SQL Server 一样回答一行，读不懂时各值为 NULL
+            Group head = Regex.Match(Mask(text), @"^select\s+(?<list>.+?)\s+from\b(?!.*\bgroup\s+by\b)", IC).Groups["list"];
+            string items = head.Success ? text.Substring(head.Index, head.Length) : string.Empty;
+            bool single = head.Success && SplitTop(items, ",").TrueForAll(item => AggregateItem.IsMatch(item.Trim()));
+            DataTable nulls = single ? Aggregate(items, null, null) : null;
             if (source == null)
             {
-                return null;
+                return nulls;
             }
             try
             {
-                return Select(source, match.Groups["alias"].Value, match.Groups["list"].Value, match.Groups["rest"].Value.Trim());
+                return Select(source, match.Groups["alias"].Value, match.Groups["list"].Value, match.Groups["rest"].Value.Trim(), single);
             }
             catch (Exception)
             {
                 // DataTable 读不懂的字段或条件：超出替身的范围
-                return null;
+                return nulls;
             }
         }
 
-        private static DataTable Select(DataTable source, string alias, string list, string rest)
+        private static DataTable Select(DataTable source, string alias, string list, string rest, bool single)
         {
             if (alias.Length > 0)
             {
@@ -176,6 +186,10 @@ namespace COSystemLib
                     }
                 }
                 where = string.Join(" AND ", terms.ToArray());
+            }
+            if (single)
+            {
+                return Aggregate(list, source, where);
             }
 
             DataTable work = source.Copy();
@@ -224,6 +238,28 @@ namespace COSystemLib
                 }
                 result.Rows.Add(newRow);
             }
+            return result;
+        }
+
+        /// <summary>
+        /// 聚合字段的一行：各值在 source 中满足 where 的行上计算，没有行时取 ISNULL 的默认值；source 为 null 时为 NULL
+        /// </summary>
+        private static DataTable Aggregate(string list, DataTable source, string where)
+        {
+            DataTable result = new DataTable();
+            List<object> values = new List<object>();
+            foreach (string item in SplitTop(list, ","))
+            {
+                Match m = AggregateItem.Match(item.Trim());
+                object value = source == null ? DBNull.Value : source.Compute(m.Groups["f"].Value + "(" + m.Groups["arg"].Value.Trim() + ")", where);
+                if (source != null && value is DBNull && m.Groups["d"].Success)
+                {
+                    value = m.Groups["d"].Value.Trim().Trim('\'');
+                }
+                result.Columns.Add(m.Groups["n"].Value, typeof(object));
+                values.Add(value);
+            }
+            result.Rows.Add(values.ToArray());
             return result;
         }
 

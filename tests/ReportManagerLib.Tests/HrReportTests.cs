@@ -183,6 +183,19 @@ namespace ReportManagerLib.Tests
         }
 
         [Fact]
+        public void StaffBeforeTheMonthAreSummedForTheDepartment()
+        {
+            Login();
+            Table("System_users", "DepartmentID:int,fixedPers:int,workDate:date,Isdifficulty:int,children:date",
+                Row(9, 1, new DateTime(2020, 1, 1), 1, DBNull.Value), Row(9, 2, new DateTime(2026, 10, 1), 2, DBNull.Value),
+                Row(9, 4, new DateTime(2026, 11, 15), 1, DBNull.Value), Row(10, 8, new DateTime(2020, 1, 1), 1, DBNull.Value));
+            HrReport hr = new HrReport();
+            Assert.Equal("3", hr.preMonthUsers("9", "2026", "11"));
+            Assert.Equal("0", hr.preMonthUsers("9", "2019", "11"));
+            Assert.Equal("", hr.countInPers("9", "2026", "11"));
+        }
+
+        [Fact]
         public void MovementReportsCarryMonthAndDepartment()
         {
             Login().Session["ManageDepartmentsID"] = "3,4";
