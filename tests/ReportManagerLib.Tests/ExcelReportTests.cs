@@ -1,4 +1,6 @@
+using System;
 using System.Data;
+using System.Xml;
 using COSystemLib;
 using ReportManagerLib.ExcelReport;
 using Xunit;
@@ -90,11 +92,18 @@ namespace ReportManagerLib.Tests
         public void DataSourceDescDescribesAFixedType()
         {
             Login();
-            Assert.StartsWith(Head + "<cols><col name=\"CompanyID\" dataType=\"int\">公司编号</col><col name=\"CompanyName\" dataType=\"String\">公司名称</col>"
+            Assert.Equal(Head + "<cols><col name=\"CompanyID\" dataType=\"int\">公司编号</col><col name=\"CompanyName\" dataType=\"String\">公司名称</col>"
                 + "<col name=\"TotalSendAmount\" dataType=\"String\">发放金额</col><col name=\"TotalUseAmount\" dataType=\"String\">使用金额</col>"
                 + "<col name=\"OwnerUseAmount\" dataType=\"String\">在本公司使用</col><col name=\"UseOtherAmount\" dataType=\"String\">在他公司使用</col>"
-                + "<col name=\"OtherUseAmount\" dataType=\"String\">他公司发放在本公司使用</col>",
+                + "<col name=\"OtherUseAmount\" dataType=\"String\">他公司发放在本公司使用</col></cols>",
                 new ReportDataSourceDesc().GetDataSourceDesc(EDataSourceType.CouponsUseSummary));
+            foreach (EDataSourceType type in Enum.GetValues(typeof(EDataSourceType)))
+            {
+                if (type != EDataSourceType.Default)
+                {
+                    new XmlDocument().LoadXml(new ReportDataSourceDesc().GetDataSourceDesc(type));
+                }
+            }
         }
 
         [Fact]
@@ -122,7 +131,7 @@ namespace ReportManagerLib.Tests
             Login("DataSourceID=8");
             Table("System_ExcelReportDataSourceDesc", "ID:int,DataSourceID:int,OrderID:int,Name,DataType,Value",
                 Row(1, 8, 2, "Money", "double", "金额"), Row(2, 8, 1, "Name", "String", "姓名"), Row(3, 9, 1, "X", "String", "别的"));
-            Assert.StartsWith(Head + "<cols><col name=\"Name\" dataType=\"String\">姓名</col><col name=\"Money\" dataType=\"double\">金额</col>",
+            Assert.Equal(Head + "<cols><col name=\"Name\" dataType=\"String\">姓名</col><col name=\"Money\" dataType=\"double\">金额</col></cols>",
                 new ReportDataSourceDesc().GetDataSourceDesc(EDataSourceType.Default));
         }
     }

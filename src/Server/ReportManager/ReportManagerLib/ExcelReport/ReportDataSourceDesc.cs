@@ -100,6 +100,7 @@ namespace ReportManagerLib.ExcelReport
             strXML.Append("<col name=\"ChargeItemName\" dataType=\"String\">收费项目</col>");
             strXML.Append("<col name=\"MName\" dataType=\"String\">月份</col>");
             strXML.Append("<col name=\"PaidBalance\" dataType=\"String\">收入</col>");
+            strXML.Append("</cols>");
 
             return strXML.ToString();
         }
@@ -119,6 +120,7 @@ namespace ReportManagerLib.ExcelReport
             strXML.Append("<col name=\"OwnerUseAmount\" dataType=\"String\">在本公司使用</col>");
             strXML.Append("<col name=\"UseOtherAmount\" dataType=\"String\">在他公司使用</col>");
             strXML.Append("<col name=\"OtherUseAmount\" dataType=\"String\">他公司发放在本公司使用</col>");
+            strXML.Append("</cols>");
 
             return strXML.ToString();
         }
@@ -142,6 +144,7 @@ namespace ReportManagerLib.ExcelReport
             strXML.Append("<col name=\"PaidChargeSumIn\" dataType=\"String\">已收</col>");
             strXML.Append("<col name=\"ActualChargeSumOut\" dataType=\"String\">应付</col>");
             strXML.Append("<col name=\"PaidChargeSumOut\" dataType=\"String\">已付</col>");
+            strXML.Append("</cols>");
 
             return strXML.ToString();
         }
@@ -169,6 +172,7 @@ namespace ReportManagerLib.ExcelReport
             strXML.Append("<col name=\"ChargeName\" dataType=\"String\">收费标准名称</col>");
             strXML.Append("<col name=\"PayOut\" dataType=\"String\">支出</col>");
             strXML.Append("<col name=\"CostType\" dataType=\"String\">费用类型</col>");
+            strXML.Append("</cols>");
 
             return strXML.ToString();
         }
@@ -186,6 +190,7 @@ namespace ReportManagerLib.ExcelReport
             strXML.Append("<col name=\"ChargeName\" dataType=\"String\">费用名称</col>");
             strXML.Append("<col name=\"ChargeItemID\" dataType=\"String\">费用项目编号</col>");
             strXML.Append("<col name=\"Price\" dataType=\"String\">单价</col>");
+            strXML.Append("</cols>");
 
             return strXML.ToString();
         }
@@ -219,6 +224,7 @@ namespace ReportManagerLib.ExcelReport
                     DataRow dr = dt.Rows[i];
                     strXML.Append("<col name=\"" + dr["Name"] + "\" dataType=\"" + dr["DataType"] + "\">" + dr["Value"] + "</col>");
                 }
+                strXML.Append("</cols>");
 
                 return strXML.ToString();
             }
@@ -240,6 +246,7 @@ namespace ReportManagerLib.ExcelReport
             strXML.Append("<col name=\"HasSettledAmount\" dataType=\"String\">集团已结算金额</col>");
             strXML.Append("<col name=\"IssueSettledAmount\" dataType=\"String\">本期结算金额</col>");
             strXML.Append("<col name=\"CanSettledAmount\" dataType=\"String\">可结算金额</col>");
+            strXML.Append("</cols>");
 
             return strXML.ToString();
         }
@@ -263,6 +270,7 @@ namespace ReportManagerLib.ExcelReport
             strXML.Append("<col name=\"ActualSettledAmount\" dataType=\"String\">本次结算金额</col>");
             strXML.Append("<col name=\"CanSettledAmount\" dataType=\"String\">可结算金额</col>");
             strXML.Append("<col name=\"OpUserName\" dataType=\"String\">经办人</col>");
+            strXML.Append("</cols>");
 
             return strXML.ToString();
         }
@@ -288,6 +296,7 @@ namespace ReportManagerLib.ExcelReport
             strXML.Append("<col name=\"HasSettledAmount\" dataType=\"String\">金额</col>");
             strXML.Append("<col name=\"SettlementDate\" dataType=\"String\">结算时间</col>");
             strXML.Append("<col name=\"Balance\" dataType=\"String\">余额</col>");
+            strXML.Append("</cols>");
 
             return strXML.ToString();
         }
@@ -314,6 +323,7 @@ namespace ReportManagerLib.ExcelReport
             strXML.Append("<col name=\"IsCanceled\" dataType=\"String\">是否有效</col>");
             strXML.Append("<col name=\"DiscountApproveNumber\" dataType=\"String\">折扣审批单</col>");
             strXML.Append("<col name=\"ProjectName\" dataType=\"String\">项目名称</col>");
+            strXML.Append("</cols>");
 
             return strXML.ToString();
         }
@@ -337,6 +347,7 @@ namespace ReportManagerLib.ExcelReport
             strXML.Append("<col name=\"SendYear\" dataType=\"String\">发放年份</col>");
             strXML.Append("<col name=\"SubmitCheckName\" dataType=\"String\">审核状态</col>");
             strXML.Append("<col name=\"Remark\" dataType=\"String\">备注</col>");
+            strXML.Append("</cols>");
 
             return strXML.ToString();
         }
@@ -373,6 +384,7 @@ namespace ReportManagerLib.ExcelReport
             strXML.Append("<col name=\"YardAreaName\" dataType=\"String\">庭院面积</col>");
             strXML.Append("<col name=\"IntentionLevelName\" dataType=\"String\">意向等级</col>");
             strXML.Append("<col name=\"CustomerStateName\" dataType=\"String\">客户状态</col>");
+            strXML.Append("</cols>");
 
             return strXML.ToString();
         }
@@ -389,6 +401,7 @@ namespace ReportManagerLib.ExcelReport
             strXML.Append("<col name=\"ClueName\" dataType=\"String\">客户姓名</col>");
             strXML.Append("<col name=\"InformedWay\" dataType=\"String\">获知途径(值)</col>");
             strXML.Append("<col name=\"InformedWayName\" dataType=\"String\">获知途径</col>");
+            strXML.Append("</cols>");
 
             return strXML.ToString();
         }
@@ -405,6 +418,7 @@ namespace ReportManagerLib.ExcelReport
             strXML.Append("<col name=\"UserName\" dataType=\"String\">姓名</col>");
             strXML.Append("<col name=\"Account\" dataType=\"String\">帐号</col>");
             strXML.Append("<col name=\"Company\" dataType=\"String\">公司名称</col>");
+            strXML.Append("</cols>");
 
             return strXML.ToString();
         }
