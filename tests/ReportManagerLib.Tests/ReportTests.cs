@@ -180,6 +180,8 @@ namespace ReportManagerLib.Tests
 
             new Report().ReportDefinitionList("1'0");
             Assert.Contains("where a.MenuID like '1''0%' and len(a.MenuID) > 3", DataSource.LastSql);
+            new Report().ReportDefinitionList(null);
+            Assert.Contains("where a.MenuID like '%' and len(a.MenuID) > 0", DataSource.LastSql);
         }
 
         [Fact]

@@ -630,7 +630,7 @@ namespace ReportManagerLib
 
             sqlStr = @"select a.MenuName, b.ItemID, b.CreationDate from System_Menu a
 left join System_Menu_Middle b on b.MenuID = a.MenuID
-where a.MenuID like '" + EscapeSql(MenuID) + @"%' and len(a.MenuID) > " + MenuID.Length + " and len(isnull(b.ItemID,'')) > 0";
+where a.MenuID like '" + EscapeSql(MenuID) + @"%' and len(a.MenuID) > " + (MenuID ?? "").Length + " and len(isnull(b.ItemID,'')) > 0";
             DataTable dtMiddle = new DataTable();
             DataSource.Query(sqlStr, null, dtMiddle);
             //功能项目组合
@@ -643,7 +643,7 @@ where a.MenuID like '" + EscapeSql(MenuID) + @"%' and len(a.MenuID) > " + MenuID
                 long id = 1;
                 if (dt.Rows.Count > 0)
                 {
-                    id = long.Parse(dt.Rows[dt.Rows.Count - 1]["ID"].ToString()) + 1;
+                    id = long.Parse(dt.Compute("max(ID)", "").ToString()) + 1;
                 }
                 DataRow newRow = dt.NewRow();
                 newRow["ID"] = id;
@@ -1192,9 +1192,10 @@ End";
 
                 //Compile the HTTP request and get the response along with  
                 //other header information like Response status, etc..  
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-
-                return (response.StatusCode == HttpStatusCode.OK);
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                {
+                    return (response.StatusCode == HttpStatusCode.OK);
+                }
             }
             catch (WebException)
             {
