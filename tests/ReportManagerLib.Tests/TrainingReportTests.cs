@@ -17,6 +17,7 @@ namespace ReportManagerLib.Tests
             Assert.Contains(" And DATEDIFF(day,''20250305'',A.AssessDate)>=0 \n And DATEDIFF(day,''20250401'',A.AssessDate)<=0 \n", DataSource.LastSql);
             new TrainingReport().UserAttend("7", "", "2025-04-01");
             Assert.Contains("B.AssessDate Is Not Null  \n And DATEDIFF(day,''20250401'',B.AssessDate)<=0 \n ' ", DataSource.LastSql);
+            Assert.Contains("declare @sql varchar(max)", DataSource.LastSql);
             new TrainingReport().DepartmentRatingSummary("7", "");
             Assert.Contains("Select @Year=" + DateTime.Now.Year + "\n", DataSource.LastSql);
             Assert.Throws<FormatException>(() => new TrainingReport().UserRating("7 or 1=1", "", ""));

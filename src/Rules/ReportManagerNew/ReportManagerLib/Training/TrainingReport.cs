@@ -85,7 +85,7 @@ Declare @ExecSql varchar(8000)
 ";
             sql += "Set @ExecSql=@ExecSql+' Group by D.ChargeDepartmentID,E.DepartmentName,B.DepartmentID,C.DepartmentName ' \n";
             sql += @"Exec (@ExecSql) 
- declare @sql varchar(8000) 
+ declare @sql varchar(max) 
  select @sql='' 
  select @sql=@sql+',sum(case ChargeDepartmentID when '''+REPLACE(ChargeDepartmentID,'''','''''')+''' then AssessScore else 0 end) as '+QUOTENAME(ChargeDepartmentName) 
  from #Report1 
@@ -277,7 +277,7 @@ Set @ExecSql=' insert into #ReportUserAttend
 		Set @ExecSql=@ExecSql+'And E.DepartmentID in ('+@ManageDepartmentsID+')' 
 		End 
 Exec (@ExecSql) 
-declare @sql varchar(8000)   
+declare @sql varchar(max)   
  select @sql=''   
  select @sql=@sql+',sum(case LessonName+''|''+Convert(varchar(11),AssessDate,20) when '''+REPLACE(LessonName,'''','''''')+'|'+Convert(varchar(11),AssessDate,20)+''' then AttendCase else Null end) as '''+REPLACE(LessonName,'''','''''')+'''''|'''''+Convert(varchar(11),AssessDate,20)+''''  
  from #ReportUserAttend   
@@ -343,7 +343,7 @@ Set @ExecSql='insert into #ReportUserRating
 ";
             sql += "Set @ExecSql=@ExecSql+' Group by A.UserID,E.UserName,F.DepartmentID,F.DepartmentName,A.LessonID,G.LessonName,B.AssessDate  ' \n";
             sql += @"Exec (@ExecSql) 
- declare @sql varchar(8000)   
+ declare @sql varchar(max)   
  select @sql=''   
  select @sql=@sql+',sum(case LessonName+''|''+Convert(varchar(11),AssessDate,20) when '''+REPLACE(LessonName,'''','''''')+'|'+Convert(varchar(11),AssessDate,20)+''' then LessonScore else 0 end) as '''+REPLACE(LessonName,'''','''''')+'''''|'''''+Convert(varchar(11),AssessDate,20)+''''  
  from #ReportUserRating   
@@ -396,7 +396,7 @@ Select @ManageDepartmentsID=ManageDepartmentsID FROM System_UserPermission Where
                 DataTable result = new DataTable();
                 return result;
             }
-            sql += @" declare @Sql varchar (8000) 
+            sql += @" declare @Sql varchar (max) 
  set @Sql=' insert into #ReportLessonPost Select LessonID,LessonName ,'''+@PostID+''' As PostID From Hr_TrainingLesson Where '',''+PostID+'','' like (''%,'+@PostID+',%'') Or PostID is null Or PostID='''' ' 
  exec (@Sql) 
 Declare @ExecSql varchar(8000) 
