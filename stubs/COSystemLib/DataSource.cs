@@ -4,7 +4,7 @@
 //   - 单表 select（字段列表、where、order by）由该表回答，存储过程的结果是以过程名存放的表；
 //   - 字段全是聚合、没有 group by 的 select 与 SQL Server 一样回答一行，读不懂时各值为 NULL；
 //   - 其余语句（联接、union、分组、多语句、declare 批处理）超出替身的范围，回答为没有行；
-//   - LastSql 保存最后收到的语句，或存储过程名及其参数值。
+//   - LastSql 保存最后收到的语句（有参数时其后是参数及其值），或存储过程名及其参数值。
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -23,7 +23,7 @@ namespace COSystemLib
         public static DataSet Database = new DataSet();
 
         /// <summary>
-        /// 最后收到的语句，或存储过程名及其参数值
+        /// 最后收到的语句（有参数时其后是参数及其值），或存储过程名及其参数值
         /// </summary>
         public static string LastSql = string.Empty;
 
@@ -98,6 +98,15 @@ namespace COSystemLib
 
         private static DataTable Proc(string procName, ParameterList pl)
         {
+            LastSql = procName + " " + Args(pl);
+            return ProcResult(procName);
+        }
+
+        /// <summary>
+        /// 参数及其值：@名称=值, ...
+        /// </summary>
+        private static string Args(ParameterList pl)
+        {
             List<string> args = new List<string>();
             if (pl != null)
             {
@@ -106,8 +115,7 @@ namespace COSystemLib
                     args.Add(p.ParameterName + "=" + Literal(p.Value));
                 }
             }
-            LastSql = procName + " " + string.Join(", ", args.ToArray());
-            return ProcResult(procName);
+            return string.Join(", ", args.ToArray());
         }
 
         /// <summary>
@@ -121,7 +129,7 @@ namespace COSystemLib
 
         private static DataTable Answer(string sql, ParameterList pl)
         {
-            LastSql = sql;
+            LastSql = pl == null || pl.Items.Count == 0 ? sql : sql + " " + Args(pl);
             string text = sql.Trim();
             if (pl != null)
             {

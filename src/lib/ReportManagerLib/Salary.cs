@@ -20,9 +20,11 @@ namespace ReportManagerLib
 
         public DataTable getChild(string departmentId) {
             string sql = "declare @departmentid varchar(10),@layer int,@max_layer int\n" ;
+            ParameterList pl = new ParameterList();
             if (departmentId!=null && !departmentId.Equals("0"))
             {
-                sql += " set @departmentid='" + departmentId + "'";
+                sql += " set @departmentid=@RootDepartmentID";
+                pl.addParameter("@RootDepartmentID", departmentId);
             }
 
             sql += " select @layer = layer+1 from system_department where departmentid=@departmentid \n" +
@@ -36,7 +38,7 @@ namespace ReportManagerLib
                 " drop table #temp \n";
 
             DataTable dataTable = new DataTable();
-            DataSource.Query(sql, null, dataTable);
+            DataSource.Query(sql, pl, dataTable);
             return dataTable;
         }
 
@@ -49,13 +51,14 @@ namespace ReportManagerLib
             nowdate=nowdate.AddMonths(1);
 
             string nowmonth =nowdate.Month.ToString()  ;
+            ParameterList pl = ht == null ? new ParameterList() : PublicFunction.Hashtable2PlNoTrans(ht);
             string sql = " select * into #temp from ( \n" +
                 " select userid,newdepdate as dealdate,2 as type,2 as status from hr_changedetail where typeid=2 and newdepdate<'" + nowdate.Year + "-" + nowmonth + "-1' union \n" +
                 " select userid,nowdepdate as dealdate,4 as type,3 as status from hr_changedetail where typeid=4 and nowdepdate<'" + nowdate.Year + "-" + nowmonth + "-1' union \n" +
                 " select userid,newdepdate as dealdate,5 as type,userstatus as status from hr_changedetail where typeid=5 and newdepdate<'" + nowdate.Year + "-" + nowmonth + "-1' ) z \n" +
                 " SELECT A.*,B.UserName,B.PostTitle,b.bankcode,case when c.layer=1 then C.DepartmentName else t.departmentName end as departmentName, \n" +
                 " D.paramValueName as PostName,d.orderId,dbo.F_GetSplitDepartmentByType(c1.AncestorID+c1.DepartmentID,'|',2,1) NewDepartment,c1.FinanceArea,\n" +
-                " case when (b.bankcode=null or b.bankcode='') then 2 else isNull(f.paytype,1) end as paytype,isNull(f.IsPay,1) as isPay,B.salaryaccountset FROM  HR_Salary A WITH(NOLOCK) \n" +
+                " case when (b.bankcode is null or b.bankcode='') then 2 else isNull(f.paytype,1) end as paytype,isNull(f.IsPay,1) as isPay,B.salaryaccountset FROM  HR_Salary A WITH(NOLOCK) \n" +
                 " Left Join System_Users B WITH(NOLOCK) on A.UserId = B.UserId \n";
 
             // 20160629 --start 因为删除了department表里的数据，存放了多机构，worktype写的tinyint，导致查询输错，所以增加条件设置了。全页面搜索banch就可以找到了
@@ -89,27 +92,30 @@ namespace ReportManagerLib
 
             if (!string.IsNullOrWhiteSpace(FinanceArea))
             {
-                sql += " AND c1.FinanceArea LIKE '%" + FinanceArea + "%'";
+                sql += " AND c1.FinanceArea LIKE '%'+@FinanceArea+'%'";
+                pl.addParameter("@FinanceArea", FinanceArea);
             }
 
             if (!string.IsNullOrWhiteSpace(AccountID)&& AccountID != "0")
             {
-                sql += " AND B.salaryaccountset = '" + AccountID + "'";
+                sql += " AND B.salaryaccountset = @AccountID";
+                pl.addParameter("@AccountID", AccountID);
             }
 
             sql += " And  Exists(Select 1 From System_UserDepartmentRight DR WITH(NOLOCK) Where DR.UserID=" + System.Web.HttpContext.Current.Session["UserID"] .ToString()+ " And DR.DepartmentID=A.DepartmentID ) \n";
 
             if (departmentId != null && !departmentId.Equals("0") && !departmentId.Equals(""))
             {
+                pl.addParameter("@DepartmentID", departmentId);
                 if(is_worke)//机构选择
                 {
                     if (departmentId.IndexOf(",") > 0)
                     {
-                        sql += " And B.departmentId IN(" + departmentId + ") \n";
+                        sql += " And B.departmentId IN(Select F1 From dbo.f_splitstr(@DepartmentID,',')) \n";
                     }
                     else
                     {
-                        sql += " And Exists( Select 1 From System_Department D1 WITH(NOLOCK) Where D1.AncestorID+Convert(varchar(20),D1.DepartmentID)+'|' like '%|" + departmentId + "|%' \n "+
+                        sql += " And Exists( Select 1 From System_Department D1 WITH(NOLOCK) Where D1.AncestorID+Convert(varchar(20),D1.DepartmentID)+'|' like '%|'+@DepartmentID+'|%' \n "+
                             " And D1.DepartmentID=B.DepartmentID"+
                             "\t) \n";
                     }
@@ -118,59 +124,67 @@ namespace ReportManagerLib
                 {
                     if (departmentId.IndexOf(",") > 0)
                     {
-                        sql += " And A.departmentId IN(" + departmentId + ") \n";
+                        sql += " And A.departmentId IN(Select F1 From dbo.f_splitstr(@DepartmentID,',')) \n";
                     }
                     else
                     {
-                        sql += " And Exists( Select 1 From System_Department D1 WITH(NOLOCK) Where D1.AncestorID+Convert(varchar(20),D1.DepartmentID)+'|' like '%|" + departmentId + "|%' \n "+
+                        sql += " And Exists( Select 1 From System_Department D1 WITH(NOLOCK) Where D1.AncestorID+Convert(varchar(20),D1.DepartmentID)+'|' like '%|'+@DepartmentID+'|%' \n "+
                             " And D1.DepartmentID=A.DepartmentID"+
                             "\t) \n";
                     }
                 }
-                sql += " And (C.departmentId IN(" + departmentId + ")";
-                sql += " Or C.fatherDepartmentId IN(" + departmentId + ")) ";
+                sql += " And (C.departmentId IN(Select F1 From dbo.f_splitstr(@DepartmentID,','))";
+                sql += " Or C.fatherDepartmentId IN(Select F1 From dbo.f_splitstr(@DepartmentID,','))) ";
             }
 
             if (UserID != null && !UserID.Equals("0") && !UserID.Equals(""))
             {
+                pl.addParameter("@UserID", UserID);
                 if (UserID.IndexOf(",") > 0)
                 {
-                    sql += " And A.UserID IN(" + UserID + ") \n";
+                    sql += " And A.UserID IN(Select F1 From dbo.f_splitstr(@UserID,',')) \n";
                 }
                 else
                 {
-                    sql += " And A.UserID =" + UserID + " \n";
+                    sql += " And A.UserID =@UserID \n";
                 }
             }
 
             if (worktype != null && !worktype.Equals("0") && !worktype.Equals(""))
             {
-                sql += " And B.worktype IN(Select F1 From dbo.f_splitstr('" + worktype + "',',')) ";
+                sql += " And B.worktype IN(Select F1 From dbo.f_splitstr(@WorkType,',')) ";
+                pl.addParameter("@WorkType", worktype);
             }
             if (postType != null && !postType.Equals("0") && !postType.Equals(""))
             {
-                sql += " And B.postType  IN(Select F1 From dbo.f_splitstr('" + postType + "',',')) ";
+                sql += " And B.postType  IN(Select F1 From dbo.f_splitstr(@PostType,',')) ";
+                pl.addParameter("@PostType", postType);
             }
             if (isDifficulty != null && !isDifficulty.Equals(""))
             {
-                sql += " And g.isDifficulty in ( " + isDifficulty + " )";
+                sql += " And g.isDifficulty in (Select F1 From dbo.f_splitstr(@IsDifficulty,','))";
+                pl.addParameter("@IsDifficulty", isDifficulty);
             }
             if (payType != null && !payType.Equals("0") && !payType.Equals(""))
             {
-                sql += " AND isNull(f.payType,1) = " + payType + "\n";
+                sql += " AND isNull(f.payType,1) = @PayType\n";
+                pl.addParameter("@PayType", payType);
             }
             if (isPay != null && !isPay.Equals(""))
             {
-                sql += " AND isNull(f.isPay,1) in(  " + isPay + " ) \n";
+                sql += " AND isNull(f.isPay,1) in(Select F1 From dbo.f_splitstr(@IsPay,',')) \n";
+                pl.addParameter("@IsPay", isPay);
             }
             if (year != null && !year.Equals("0") && !year.Equals(""))
             {
-                sql += " And A.SYear = '" + year + "'";
+                sql += " And A.SYear = @SYear";
+                pl.addParameter("@SYear", year);
             }
 
             if (month != null && !month.Equals("0") && !month.Equals(""))
             {
-                sql += " And A.SMonth = '" + month + "'";
+                sql += " And A.SMonth = @SMonth";
+                pl.addParameter("@SMonth", month);
             }
             //2016-05-13 增加需求的查询条件 begin
 
@@ -179,41 +193,41 @@ namespace ReportManagerLib
                 //增加对工资年月的查询
                 if (ht["@SalaryMonth"] != null && !string.IsNullOrEmpty(ht["@SalaryMonth"].ToString()))
                 {
-                    sql += " And A.SYear=CONVERT(varchar(20),Year(Case When Len('" + ht["@SalaryMonth"] + "') IN(6,7) " +
-                                                "Then CONVERT(DateTime,'" + ht["@SalaryMonth"] + "'+'01') " +
-                                                "Else CONVERT(DateTime,'"+ht["@SalaryMonth"]+"') End)) " +
-                                                " And A.SMonth=CONVERT(varchar(20),Month(Case When Len('" + ht["@SalaryMonth"] + "') IN(6,7) "+
-                                                "Then CONVERT(DateTime,'"+ht["@SalaryMonth"]+"'+'01') "+
-                                                "Else CONVERT(DateTime,'"+ht["@SalaryMonth"]+"') End)) ";                
+                    sql += " And A.SYear=CONVERT(varchar(20),Year(Case When Len(@SalaryMonth) IN(6,7) " +
+                                                "Then CONVERT(DateTime,@SalaryMonth+'01') " +
+                                                "Else CONVERT(DateTime,@SalaryMonth) End)) " +
+                                                " And A.SMonth=CONVERT(varchar(20),Month(Case When Len(@SalaryMonth) IN(6,7) "+
+                                                "Then CONVERT(DateTime,@SalaryMonth+'01') "+
+                                                "Else CONVERT(DateTime,@SalaryMonth) End)) ";                
                 }
                 //增加对发放月份的查询
                 if (ht["@PayMonth"] != null && !string.IsNullOrEmpty(ht["@PayMonth"].ToString()))
                 {
-                    sql += " And A.PayMonth=Replace('" + ht["@PayMonth"] + "','-','')";
+                    sql += " And A.PayMonth=Replace(@PayMonth,'-','')";
                 }
                 //增加对工资发放次数的查询               
                 if (ht["@PayCounts"] != null && !string.IsNullOrEmpty(ht["@PayCounts"].ToString()) && ht["@PayCounts"].ToString() != "0")
                 {
-                    sql += " And IsNull(A.PayCounts,1) =Convert(varchar(20),'" + ht["@PayCounts"] + "')";
+                    sql += " And IsNull(A.PayCounts,1) =Convert(varchar(20),@PayCounts)";
                 }
                 //增加对工资结构查询
                 if (ht["@SalaryID"] != null && !string.IsNullOrEmpty(ht["@SalaryID"].ToString()))
                 {
-                    sql += " And E.SalaryID IN(" + ht["@SalaryID"] + ")";
+                    sql += " And E.SalaryID IN(Select F1 From dbo.f_splitstr(@SalaryID,','))";
                 }
                 // 增加对员工业务上级的查询
                 if (ht["@BusinessID"] != null && !string.IsNullOrEmpty(ht["@BusinessID"].ToString()))
                 {
-                    sql += " And B.Business IN(Select F1 From dbo.f_splitstr('" + ht["@BusinessID"] + "',',')) ";
+                    sql += " And B.Business IN(Select F1 From dbo.f_splitstr(@BusinessID,',')) ";
                 }
                 if (ht["@PostID"] != null && !string.IsNullOrEmpty(ht["@PostID"].ToString()))
                 {
-                    sql += " And B.Post IN(Select F1 From dbo.f_splitstr('" + ht["@PostID"] + "',',')) ";
+                    sql += " And B.Post IN(Select F1 From dbo.f_splitstr(@PostID,',')) ";
                 }
                 //增加人员类型的查询
                 if (ht["@UserType"] != null && !string.IsNullOrEmpty(ht["@UserType"].ToString()))
                 {
-                    sql += " And B.UserType IN(" + ht["@UserType"] + ")";
+                    sql += " And B.UserType IN(Select F1 From dbo.f_splitstr(@UserType,','))";
                 }
                 // 增加是否不显示为0的查询-------
                 if(ht["@IsShow0"] != null && !string.IsNullOrEmpty(ht["@IsShow0"].ToString()))
@@ -229,7 +243,7 @@ namespace ReportManagerLib
                                             "        LEFT JOIN HR_SalaryAccountSetChangeDetail sa WITH(NOLOCK) ON sa.UserID = U1.UserID"+
                                             "        WHERE U1.UserID = A.UserID And"+
                                             "        CASE WHEN ISNULL(sa.NewSalaryAccountSet,0) > 0 THEN sa.NewSalaryAccountSet"+
-                                            "        ELSE U1.SalaryAccountSet END = '" + ht["@OldSalaryAccountSet"] + "' AND (sa.ID = (SELECT TOP 1 sa1.ID FROM "+
+                                            "        ELSE U1.SalaryAccountSet END = @OldSalaryAccountSet AND (sa.ID = (SELECT TOP 1 sa1.ID FROM "+
                                             "        HR_SalaryAccountSetChangeDetail sa1 WITH(NOLOCK) WHERE sa1.ActionTime <= CA.OpDate and sa1.UserID = A.UserId "+
                                             "         ORDER BY ActionTime DESC) OR sa.ID IS NULL))"+
                                             "\t\t\t)";
@@ -257,58 +271,58 @@ namespace ReportManagerLib
                 //增加工资关系归属单位
                 if (ht["@WorkCompany"] != null && !string.IsNullOrEmpty(ht["@WorkCompany"].ToString()))
                 {
-                    sql += " And B.WorkCompany IN (Select F1 From dbo.f_splitstr('" + ht["@WorkCompany"] + "',','))";
+                    sql += " And B.WorkCompany IN (Select F1 From dbo.f_splitstr(@WorkCompany,','))";
                 }
                 //增加查询条件--职级
                 if (ht["@GradeLevelID"] != null && !string.IsNullOrEmpty(ht["@GradeLevelID"].ToString()))
                 {
-                    sql += " And B.GradeLevel IN (Select F1 From dbo.f_splitstr('" + ht["@GradeLevelID"] + "',','))";
+                    sql += " And B.GradeLevel IN (Select F1 From dbo.f_splitstr(@GradeLevelID,','))";
                 }
                 //增加查询条件--职级时间
                 if (ht["@SalaryLevelID"] != null && !string.IsNullOrEmpty(ht["@SalaryLevelID"].ToString()))
                 {
-                    sql += " And B.SalaryLevel IN (Select F1 From dbo.f_splitstr('" + ht["@SalaryLevelID"] + "',','))";
+                    sql += " And B.SalaryLevel IN (Select F1 From dbo.f_splitstr(@SalaryLevelID,','))";
                 }
                 //增加查询条件--预算归属单位
                 if (ht["@FinanceCompany"] != null && !string.IsNullOrEmpty(ht["@FinanceCompany"].ToString()))
                 {
-                    sql += " And B.FinanceCompany IN (Select F1 From dbo.f_splitstr('" + ht["@FinanceCompany"] + "',','))";
+                    sql += " And B.FinanceCompany IN (Select F1 From dbo.f_splitstr(@FinanceCompany,','))";
                 }
                 //增加查询条件--成本类型
                 if (ht["@CostTypes"] != null && !string.IsNullOrEmpty(ht["@CostTypes"].ToString()))
                 {
-                    sql += " And B.CostTypes IN (Select F1 From dbo.f_splitstr('" + ht["@CostTypes"] + "',','))";
+                    sql += " And B.CostTypes IN (Select F1 From dbo.f_splitstr(@CostTypes,','))";
                 }
                 //社保--缴纳部门
                 if (ht["@socialPayDepartID"] != null && !string.IsNullOrEmpty(ht["@socialPayDepartID"].ToString()))
                 {
-                    sql += " And B.socialPayDepartID IN (Select F1 From dbo.f_splitstr('" + ht["@socialPayDepartID"] + "',','))";
+                    sql += " And B.socialPayDepartID IN (Select F1 From dbo.f_splitstr(@socialPayDepartID,','))";
                 }
                 //公积金--缴纳部门
                 if (ht["@fundPayDepartID"] != null && !string.IsNullOrEmpty(ht["@fundPayDepartID"].ToString()))
                 {
-                    sql += " And B.fundPayDepartID IN (Select F1 From dbo.f_splitstr('" + ht["@fundPayDepartID"] + "',','))";
+                    sql += " And B.fundPayDepartID IN (Select F1 From dbo.f_splitstr(@fundPayDepartID,','))";
                 }
                 //社保--法律单位
                 if (ht["@LegalUnitID"] != null && !string.IsNullOrEmpty(ht["@LegalUnitID"].ToString()))
                 {
-                    sql += " And D.LegalUnitID IN (Select F1 From dbo.f_splitstr('" + ht["@LegalUnitID"] + "',','))";
+                    sql += " And D.LegalUnitID IN (Select F1 From dbo.f_splitstr(@LegalUnitID,','))";
                 }
                 //社保--归属机构
                 if (ht["@socialDepartID"] != null && !string.IsNullOrEmpty(ht["@socialDepartID"].ToString()))
                 {
-                    sql += " And B.socialDepartID IN (Select F1 From dbo.f_splitstr('" + ht["@socialDepartID"] + "',','))";
+                    sql += " And B.socialDepartID IN (Select F1 From dbo.f_splitstr(@socialDepartID,','))";
                 }
                 //公积金--归属机构
                 if (ht["@fundDepartID"] != null && !string.IsNullOrEmpty(ht["@fundDepartID"].ToString()))
                 {
-                    sql += " And B.fundDepartID IN (Select F1 From dbo.f_splitstr('" + ht["@fundDepartID"] + "',','))";
+                    sql += " And B.fundDepartID IN (Select F1 From dbo.f_splitstr(@fundDepartID,','))";
                 }
                 //增加工资类型筛选
                 if (ht["@SalaryType"] != null && !string.IsNullOrEmpty(ht["@SalaryType"].ToString()))
                 {
                     sql += " And Exists( "+
-					"\t\t\t\t\t\t\tSelect 1 FROM dbo.HR_CompanyAccount CA WITH(NOLOCK)    WHERE ISNULL(CA.IsAnnualBonus,0) IN ('" + ht["@SalaryType"] + "') and CA.ID = A.CAID \t\t)";
+					"\t\t\t\t\t\t\tSelect 1 FROM dbo.HR_CompanyAccount CA WITH(NOLOCK)    WHERE ISNULL(CA.IsAnnualBonus,0) IN (@SalaryType) and CA.ID = A.CAID \t\t)";
                 }
                 if (ht["@showAccountSet"] != null && !string.IsNullOrEmpty(ht["@showAccountSet"].ToString()) && !ht["@showAccountSet"].ToString().Equals("0"))
                 {
@@ -335,7 +349,8 @@ namespace ReportManagerLib
                 }
                 else
                 {
-                    sql += " And Exists( SELECT 1 FROM dbo.HR_CompanyAccount CA WITH(NOLOCK) WHERE CA.ID = A.CAID AND CA.IsClose in(" + isclose + ")) ";
+                    sql += " And Exists( SELECT 1 FROM dbo.HR_CompanyAccount CA WITH(NOLOCK) WHERE CA.ID = A.CAID AND CA.IsClose in(Select F1 From dbo.f_splitstr(@IsClose,','))) ";
+                    pl.addParameter("@IsClose", isclose);
                 }
             }
             sql += (SystemUsers.OrderByType == 1?"  ORDER BY A.SYear,A.SMonth,B.OrderID,C.OrderStr,d.orderId,spv1.orderid,spv2.orderid,B.workDate, A.UserID ":
@@ -343,7 +358,7 @@ namespace ReportManagerLib
                 " drop table #temp \n";
 
             DataTable dataTable = new DataTable();
-            DataSource.Query(sql, null, dataTable);
+            DataSource.Query(sql, pl, dataTable);
             return dataTable;
         }
 
@@ -353,13 +368,14 @@ namespace ReportManagerLib
             nowdate=nowdate.AddMonths(1);
 
             string nowmonth =nowdate.Month.ToString()  ;
+            ParameterList pl = ht == null ? new ParameterList() : PublicFunction.Hashtable2PlNoTrans(ht);
             string sql = " select * into #temp from ( \n" +
                 " select userid,newdepdate as dealdate,2 as type,2 as status from hr_changedetail where typeid=2 and newdepdate<'" + nowdate.Year + "-" + nowmonth + "-1' union \n" +
                 " select userid,nowdepdate as dealdate,4 as type,3 as status from hr_changedetail where typeid=4 and nowdepdate<'" + nowdate.Year + "-" + nowmonth + "-1' union \n" +
                 " select userid,newdepdate as dealdate,5 as type,userstatus as status from hr_changedetail where typeid=5 and newdepdate<'" + nowdate.Year + "-" + nowmonth + "-1' ) z \n" +
                 " SELECT A.*,B.UserName,B.PostTitle,b.bankcode,case when c.layer=1 then C.DepartmentName else t.departmentName end as departmentName, \n" +
                 " D.paramValueName as PostName,d.orderId,dbo.F_GetSplitDepartmentByType(c1.AncestorID+c1.DepartmentID,'|',2,1) NewDepartment,c1.FinanceArea,\n" +
-                " case when (b.bankcode=null or b.bankcode='') then 2 else isNull(f.paytype,1) end as paytype,isNull(f.IsPay,1) as isPay,B.salaryaccountset FROM  HR_Salary A WITH(NOLOCK) \n" +
+                " case when (b.bankcode is null or b.bankcode='') then 2 else isNull(f.paytype,1) end as paytype,isNull(f.IsPay,1) as isPay,B.salaryaccountset FROM  HR_Salary A WITH(NOLOCK) \n" +
                 " Left Join System_Users B WITH(NOLOCK) on A.UserId = B.UserId \n";
 
             // 20160629 --start 因为删除了department表里的数据，存放了多机构，worktype写的tinyint，导致查询输错，所以增加条件设置了。全页面搜索banch就可以找到了
@@ -393,81 +409,93 @@ namespace ReportManagerLib
 
             if (!string.IsNullOrWhiteSpace(FinanceArea))
             {
-                sql += " AND c1.FinanceArea LIKE '%" + FinanceArea + "%'";
+                sql += " AND c1.FinanceArea LIKE '%'+@FinanceArea+'%'";
+                pl.addParameter("@FinanceArea", FinanceArea);
             }
 
             if (!string.IsNullOrWhiteSpace(AccountID)&& AccountID != "0")
             {
-                sql += " AND B.salaryaccountset = '" + AccountID + "'";
+                sql += " AND B.salaryaccountset = @AccountID";
+                pl.addParameter("@AccountID", AccountID);
             }
 
             sql += " And  Exists(Select 1 From System_UserDepartmentRight DR WITH(NOLOCK) Where DR.UserID=" + System.Web.HttpContext.Current.Session["UserID"] .ToString()+ " And DR.DepartmentID=A.DepartmentID ) \n";
 
             if (departmentId != null && !departmentId.Equals("0") && !departmentId.Equals(""))
             {
+                pl.addParameter("@DepartmentID", departmentId);
                 if (departmentId.IndexOf(",") > 0)
                 {
-                    sql += " And A.departmentId IN(" + departmentId + ") \n";
+                    sql += " And A.departmentId IN(Select F1 From dbo.f_splitstr(@DepartmentID,',')) \n";
                 }
                 else
                 {
-                    sql += " And Exists( Select 1 From System_Department D1 WITH(NOLOCK) Where D1.AncestorID+Convert(varchar(20),D1.DepartmentID)+'|' like '%|" + departmentId + "|%' \n "+
+                    sql += " And Exists( Select 1 From System_Department D1 WITH(NOLOCK) Where D1.AncestorID+Convert(varchar(20),D1.DepartmentID)+'|' like '%|'+@DepartmentID+'|%' \n "+
                         " And D1.DepartmentID=A.DepartmentID"+
                         "\t) \n";
                 }
-                sql += " And (C.departmentId IN(" + departmentId + ")";
-                sql += " Or C.fatherDepartmentId IN(" + departmentId + ")) ";
+                sql += " And (C.departmentId IN(Select F1 From dbo.f_splitstr(@DepartmentID,','))";
+                sql += " Or C.fatherDepartmentId IN(Select F1 From dbo.f_splitstr(@DepartmentID,','))) ";
             }
 
             if (UserID != null && !UserID.Equals("0") && !UserID.Equals(""))
             {
+                pl.addParameter("@UserID", UserID);
                 if (UserID.IndexOf(",") > 0)
                 {
-                    sql += " And A.UserID IN(" + UserID + ") \n";
+                    sql += " And A.UserID IN(Select F1 From dbo.f_splitstr(@UserID,',')) \n";
                 }
                 else
                 {
-                    sql += " And A.UserID =" + UserID + " \n";
+                    sql += " And A.UserID =@UserID \n";
                 }
             }
 
             if (worktype != null && !worktype.Equals("0") && !worktype.Equals(""))
             {
-                sql += " And B.worktype IN(Select F1 From dbo.f_splitstr('" + worktype + "',',')) ";
+                sql += " And B.worktype IN(Select F1 From dbo.f_splitstr(@WorkType,',')) ";
+                pl.addParameter("@WorkType", worktype);
             }
             if (postType != null && !postType.Equals("0") && !postType.Equals(""))
             {
-                sql += " And B.postType  IN(Select F1 From dbo.f_splitstr('" + postType + "',',')) ";
+                sql += " And B.postType  IN(Select F1 From dbo.f_splitstr(@PostType,',')) ";
+                pl.addParameter("@PostType", postType);
             }
             if (isDifficulty != null && !isDifficulty.Equals(""))
             {
-                sql += " And g.isDifficulty in ( " + isDifficulty + " )";
+                sql += " And g.isDifficulty in (Select F1 From dbo.f_splitstr(@IsDifficulty,','))";
+                pl.addParameter("@IsDifficulty", isDifficulty);
             }
             if (payType != null && !payType.Equals("0") && !payType.Equals(""))
             {
-                sql += " AND isNull(f.payType,1) = " + payType + "\n";
+                sql += " AND isNull(f.payType,1) = @PayType\n";
+                pl.addParameter("@PayType", payType);
             }
             if (isPay != null && !isPay.Equals(""))
             {
-                sql += " AND isNull(f.isPay,1) in(  " + isPay + " ) \n";
+                sql += " AND isNull(f.isPay,1) in(Select F1 From dbo.f_splitstr(@IsPay,',')) \n";
+                pl.addParameter("@IsPay", isPay);
             }
             if (year != null && !year.Equals("0") && !year.Equals(""))
             {
-                sql += " And A.SYear = '" + year + "'";
+                sql += " And A.SYear = @SYear";
+                pl.addParameter("@SYear", year);
             }
 
             if (month != null && !month.Equals("0") && !month.Equals(""))
             {
-                sql += " And A.SMonth = '" + month + "'";
+                sql += " And A.SMonth = @SMonth";
+                pl.addParameter("@SMonth", month);
             }
             //2016-05-13 增加需求的查询条件 begin
 
             if (!string.IsNullOrEmpty(BelongSystem))
             {
-                sql += " And (B.BelongSystem like '%," + BelongSystem + "' or " +
-                       " B.BelongSystem like '" + BelongSystem + ",%'" +
-                       " or B.BelongSystem like '%," + BelongSystem + ",%'" +
-                       " or B.BelongSystem ='" + BelongSystem + "') ";
+                sql += " And (B.BelongSystem like '%,'+@BelongSystem or " +
+                       " B.BelongSystem like @BelongSystem+',%'" +
+                       " or B.BelongSystem like '%,'+@BelongSystem+',%'" +
+                       " or B.BelongSystem =@BelongSystem) ";
+                pl.addParameter("@BelongSystem", BelongSystem);
             }         
 
             if (ht != null)
@@ -475,41 +503,41 @@ namespace ReportManagerLib
                 //增加对工资年月的查询
                 if (ht["@SalaryMonth"] != null && !string.IsNullOrEmpty(ht["@SalaryMonth"].ToString()))
                 {
-                    sql += " And A.SYear=CONVERT(varchar(20),Year(Case When Len('" + ht["@SalaryMonth"] + "') IN(6,7) " +
-                                                "Then CONVERT(DateTime,'" + ht["@SalaryMonth"] + "'+'01') " +
-                                                "Else CONVERT(DateTime,'"+ht["@SalaryMonth"]+"') End)) " +
-                                                " And A.SMonth=CONVERT(varchar(20),Month(Case When Len('" + ht["@SalaryMonth"] + "') IN(6,7) "+
-                                                "Then CONVERT(DateTime,'"+ht["@SalaryMonth"]+"'+'01') "+
-                                                "Else CONVERT(DateTime,'"+ht["@SalaryMonth"]+"') End)) ";                
+                    sql += " And A.SYear=CONVERT(varchar(20),Year(Case When Len(@SalaryMonth) IN(6,7) " +
+                                                "Then CONVERT(DateTime,@SalaryMonth+'01') " +
+                                                "Else CONVERT(DateTime,@SalaryMonth) End)) " +
+                                                " And A.SMonth=CONVERT(varchar(20),Month(Case When Len(@SalaryMonth) IN(6,7) "+
+                                                "Then CONVERT(DateTime,@SalaryMonth+'01') "+
+                                                "Else CONVERT(DateTime,@SalaryMonth) End)) ";                
                 }
                 //增加对发放月份的查询
                 if (ht["@PayMonth"] != null && !string.IsNullOrEmpty(ht["@PayMonth"].ToString()))
                 {
-                    sql += " And A.PayMonth=Replace('" + ht["@PayMonth"] + "','-','')";
+                    sql += " And A.PayMonth=Replace(@PayMonth,'-','')";
                 }
                 //增加对工资发放次数的查询               
                 if (ht["@PayCounts"] != null && !string.IsNullOrEmpty(ht["@PayCounts"].ToString()) && ht["@PayCounts"].ToString() != "0")
                 {
-                    sql += " And IsNull(A.PayCounts,1) =Convert(varchar(20),'" + ht["@PayCounts"] + "')";
+                    sql += " And IsNull(A.PayCounts,1) =Convert(varchar(20),@PayCounts)";
                 }
                 //增加对工资结构查询
                 if (ht["@SalaryID"] != null && !string.IsNullOrEmpty(ht["@SalaryID"].ToString()))
                 {
-                    sql += " And E.SalaryID IN(" + ht["@SalaryID"] + ")";
+                    sql += " And E.SalaryID IN(Select F1 From dbo.f_splitstr(@SalaryID,','))";
                 }
                 // 增加对员工业务上级的查询
                 if (ht["@BusinessID"] != null && !string.IsNullOrEmpty(ht["@BusinessID"].ToString()))
                 {
-                    sql += " And B.Business IN(Select F1 From dbo.f_splitstr('" + ht["@BusinessID"] + "',',')) ";
+                    sql += " And B.Business IN(Select F1 From dbo.f_splitstr(@BusinessID,',')) ";
                 }
                 if (ht["@PostID"] != null && !string.IsNullOrEmpty(ht["@PostID"].ToString()))
                 {
-                    sql += " And B.Post IN(Select F1 From dbo.f_splitstr('" + ht["@PostID"] + "',',')) ";
+                    sql += " And B.Post IN(Select F1 From dbo.f_splitstr(@PostID,',')) ";
                 }
                 //增加人员类型的查询
                 if (ht["@UserType"] != null && !string.IsNullOrEmpty(ht["@UserType"].ToString()))
                 {
-                    sql += " And B.UserType IN(" + ht["@UserType"] + ")";
+                    sql += " And B.UserType IN(Select F1 From dbo.f_splitstr(@UserType,','))";
                 }
                 // 增加是否不显示为0的查询-------
                 if(ht["@IsShow0"] != null && !string.IsNullOrEmpty(ht["@IsShow0"].ToString()))
@@ -525,7 +553,7 @@ namespace ReportManagerLib
                                             "        LEFT JOIN HR_SalaryAccountSetChangeDetail sa WITH(NOLOCK) ON sa.UserID = U1.UserID"+
                                             "        WHERE U1.UserID = A.UserID And"+
                                             "        CASE WHEN ISNULL(sa.NewSalaryAccountSet,0) > 0 THEN sa.NewSalaryAccountSet"+
-                                            "        ELSE U1.SalaryAccountSet END = '" + ht["@OldSalaryAccountSet"] + "' AND (sa.ID = (SELECT TOP 1 sa1.ID FROM "+
+                                            "        ELSE U1.SalaryAccountSet END = @OldSalaryAccountSet AND (sa.ID = (SELECT TOP 1 sa1.ID FROM "+
                                             "        HR_SalaryAccountSetChangeDetail sa1 WITH(NOLOCK) WHERE sa1.ActionTime <= CA.OpDate and sa1.UserID = A.UserId "+
                                             "         ORDER BY ActionTime DESC) OR sa.ID IS NULL))"+
                                             "\t\t\t)";
@@ -553,58 +581,58 @@ namespace ReportManagerLib
                 //增加工资关系归属单位
                 if (ht["@WorkCompany"] != null && !string.IsNullOrEmpty(ht["@WorkCompany"].ToString()))
                 {
-                    sql += " And B.WorkCompany IN (Select F1 From dbo.f_splitstr('" + ht["@WorkCompany"] + "',','))";
+                    sql += " And B.WorkCompany IN (Select F1 From dbo.f_splitstr(@WorkCompany,','))";
                 }
                 //增加查询条件--职级
                 if (ht["@GradeLevelID"] != null && !string.IsNullOrEmpty(ht["@GradeLevelID"].ToString()))
                 {
-                    sql += " And B.GradeLevel IN (Select F1 From dbo.f_splitstr('" + ht["@GradeLevelID"] + "',','))";
+                    sql += " And B.GradeLevel IN (Select F1 From dbo.f_splitstr(@GradeLevelID,','))";
                 }
                 //增加查询条件--职级时间
                 if (ht["@SalaryLevelID"] != null && !string.IsNullOrEmpty(ht["@SalaryLevelID"].ToString()))
                 {
-                    sql += " And B.SalaryLevel IN (Select F1 From dbo.f_splitstr('" + ht["@SalaryLevelID"] + "',','))";
+                    sql += " And B.SalaryLevel IN (Select F1 From dbo.f_splitstr(@SalaryLevelID,','))";
                 }
                 //增加查询条件--预算归属单位
                 if (ht["@FinanceCompany"] != null && !string.IsNullOrEmpty(ht["@FinanceCompany"].ToString()))
                 {
-                    sql += " And B.FinanceCompany IN (Select F1 From dbo.f_splitstr('" + ht["@FinanceCompany"] + "',','))";
+                    sql += " And B.FinanceCompany IN (Select F1 From dbo.f_splitstr(@FinanceCompany,','))";
                 }
                 //增加查询条件--成本类型
                 if (ht["@CostTypes"] != null && !string.IsNullOrEmpty(ht["@CostTypes"].ToString()))
                 {
-                    sql += " And B.CostTypes IN (Select F1 From dbo.f_splitstr('" + ht["@CostTypes"] + "',','))";
+                    sql += " And B.CostTypes IN (Select F1 From dbo.f_splitstr(@CostTypes,','))";
                 }
                 //社保--缴纳部门
                 if (ht["@socialPayDepartID"] != null && !string.IsNullOrEmpty(ht["@socialPayDepartID"].ToString()))
                 {
-                    sql += " And B.socialPayDepartID IN (Select F1 From dbo.f_splitstr('" + ht["@socialPayDepartID"] + "',','))";
+                    sql += " And B.socialPayDepartID IN (Select F1 From dbo.f_splitstr(@socialPayDepartID,','))";
                 }
                 //公积金--缴纳部门
                 if (ht["@fundPayDepartID"] != null && !string.IsNullOrEmpty(ht["@fundPayDepartID"].ToString()))
                 {
-                    sql += " And B.fundPayDepartID IN (Select F1 From dbo.f_splitstr('" + ht["@fundPayDepartID"] + "',','))";
+                    sql += " And B.fundPayDepartID IN (Select F1 From dbo.f_splitstr(@fundPayDepartID,','))";
                 }
                 //社保--法律单位
                 if (ht["@LegalUnitID"] != null && !string.IsNullOrEmpty(ht["@LegalUnitID"].ToString()))
                 {
-                    sql += " And D.LegalUnitID IN (Select F1 From dbo.f_splitstr('" + ht["@LegalUnitID"] + "',','))";
+                    sql += " And D.LegalUnitID IN (Select F1 From dbo.f_splitstr(@LegalUnitID,','))";
                 }
                 //社保--归属机构
                 if (ht["@socialDepartID"] != null && !string.IsNullOrEmpty(ht["@socialDepartID"].ToString()))
                 {
-                    sql += " And B.socialDepartID IN (Select F1 From dbo.f_splitstr('" + ht["@socialDepartID"] + "',','))";
+                    sql += " And B.socialDepartID IN (Select F1 From dbo.f_splitstr(@socialDepartID,','))";
                 }
                 //公积金--归属机构
                 if (ht["@fundDepartID"] != null && !string.IsNullOrEmpty(ht["@fundDepartID"].ToString()))
                 {
-                    sql += " And B.fundDepartID IN (Select F1 From dbo.f_splitstr('" + ht["@fundDepartID"] + "',','))";
+                    sql += " And B.fundDepartID IN (Select F1 From dbo.f_splitstr(@fundDepartID,','))";
                 }
                 //增加工资类型筛选
                 if (ht["@SalaryType"] != null && !string.IsNullOrEmpty(ht["@SalaryType"].ToString()))
                 {
                     sql += " And Exists( "+
-					"\t\t\t\t\t\t\tSelect 1 FROM dbo.HR_CompanyAccount CA WITH(NOLOCK)    WHERE ISNULL(CA.IsAnnualBonus,0) IN ('" + ht["@SalaryType"] + "') and CA.ID = A.CAID \t\t)";
+					"\t\t\t\t\t\t\tSelect 1 FROM dbo.HR_CompanyAccount CA WITH(NOLOCK)    WHERE ISNULL(CA.IsAnnualBonus,0) IN (@SalaryType) and CA.ID = A.CAID \t\t)";
                 }
                 if (ht["@showAccountSet"] != null && !string.IsNullOrEmpty(ht["@showAccountSet"].ToString()) && !ht["@showAccountSet"].ToString().Equals("0"))
                 {
@@ -631,7 +659,8 @@ namespace ReportManagerLib
                 }
                 else
                 {
-                    sql += " And Exists( SELECT 1 FROM dbo.HR_CompanyAccount CA WITH(NOLOCK) WHERE CA.ID = A.CAID AND CA.IsClose in(" + isclose + ")) ";
+                    sql += " And Exists( SELECT 1 FROM dbo.HR_CompanyAccount CA WITH(NOLOCK) WHERE CA.ID = A.CAID AND CA.IsClose in(Select F1 From dbo.f_splitstr(@IsClose,','))) ";
+                    pl.addParameter("@IsClose", isclose);
                 }
             }
             sql += (SystemUsers.OrderByType == 1?"  ORDER BY A.SYear,A.SMonth,B.OrderID,C.OrderStr,d.orderId,spv1.orderid,spv2.orderid,B.workDate, A.UserID ":
@@ -639,7 +668,7 @@ namespace ReportManagerLib
                 " drop table #temp \n";
 
             DataTable dataTable = new DataTable();
-            DataSource.Query(sql, null, dataTable);
+            DataSource.Query(sql, pl, dataTable);
             return dataTable;
         }
 
@@ -675,7 +704,7 @@ namespace ReportManagerLib
             }
             catch
             {
-                return dt;
+                throw;
             }
         }
 
@@ -696,7 +725,7 @@ namespace ReportManagerLib
             }
             catch
             {
-                return dt;
+                throw;
             }
         }
 
@@ -716,10 +745,21 @@ namespace ReportManagerLib
             }
             catch
             {
-                return dt;
+                throw;
             }
 
         }
+        /// <summary>
+        /// 起止年月的参数 @BeginYearMonth、@EndYearMonth：年*100+月，跨年的区间也连续
+        /// </summary>
+        private static ParameterList YearMonthParameters(string beginYear, string beginMonth, string endYear, string endMonth)
+        {
+            ParameterList pl = new ParameterList();
+            pl.addParameter("@BeginYearMonth", SqlDbType.Int, 0, PublicFuction.CStrToInt(beginYear) * 100 + PublicFuction.CStrToInt(beginMonth));
+            pl.addParameter("@EndYearMonth", SqlDbType.Int, 0, PublicFuction.CStrToInt(endYear) * 100 + PublicFuction.CStrToInt(endMonth));
+            return pl;
+        }
+
         /// <summary>
         /// 工资部门合计表
         /// </summary>
@@ -734,13 +774,14 @@ namespace ReportManagerLib
                 " left join ( \n" +
                 " select count(*) as userCount,g.departmentid,g.worktype from \n" +
                 " (select x.userid,y.worktype,y.departmentid from Hr_salary x,system_users y \n" +
-                " where x.userid=y.userid and x.SYear>='"+beginYear+"' and x.SMonth>='"+beginMonth+"' and x.SYear<='"+endYear+"' and x.SMonth<='"+endMonth+"' \n" +
+                " where x.userid=y.userid and x.SYear*100+x.SMonth between @BeginYearMonth and @EndYearMonth \n" +
                 " and y.worktype is not null \n" +
                 " group by x.userid,y.worktype,y.departmentid ) g \n" +
                 " group by g.departmentid,g.worktype \n" +
                 " ) D on D.DepartmentId = C.departmentid and B.workType = D.workType \n" +
-                " Where A.SYear>='" + beginYear + "' and A.SMonth>='" + beginMonth + "' and A.SYear<='" + endYear + "' and A.SMonth<='" + endMonth + "' \n" +
+                " Where A.SYear*100+A.SMonth between @BeginYearMonth and @EndYearMonth \n" +
                 " and B.worktype is not null \n";
+            ParameterList pl = YearMonthParameters(beginYear, beginMonth, endYear, endMonth);
             if (!condition.Equals(""))
             {
                 sql += condition + "\n";
@@ -748,7 +789,7 @@ namespace ReportManagerLib
             sql += " group by D.userCount,C.departmentId,C.departmentName,C.OrderStr,C.layer,B.WorkType,E.ParamValueName,A.SalaryId,F.OrderId \n";
             sql += " order by C.OrderStr,B.workType,F.OrderId \n";
             DataTable dataTable = new DataTable();
-            DataSource.Query(sql, null, dataTable);
+            DataSource.Query(sql, pl, dataTable);
             return dataTable;
         }
 
@@ -763,13 +804,14 @@ namespace ReportManagerLib
                 " left join ( \n" +
                 " select count(*) as userCount,g.worktype from \n" +
                 " (select x.userid,y.worktype from Hr_salary x,system_users y \n" +
-                " where x.userid=y.userid and x.SYear>='" + beginYear + "' and x.SMonth>='" + beginMonth + "' and x.SYear<='" + endYear + "' and x.SMonth<='" + endMonth + "' \n" +
+                " where x.userid=y.userid and x.SYear*100+x.SMonth between @BeginYearMonth and @EndYearMonth \n" +
                 " and y.worktype is not null \n" +
                 " group by x.userid,y.worktype) g \n" +
                 " group by g.worktype \n" +
                 " ) D on B.workType = D.workType \n" +
-                " Where A.SYear>='" + beginYear + "' and A.SMonth>='" + beginMonth + "' and A.SYear<='" + endYear + "' and A.SMonth<='" + endMonth + "' \n" +
+                " Where A.SYear*100+A.SMonth between @BeginYearMonth and @EndYearMonth \n" +
                 " and B.worktype is not null \n";
+            ParameterList pl = YearMonthParameters(beginYear, beginMonth, endYear, endMonth);
             if (!condition.Equals(""))
             {
                 sql += condition + "\n";
@@ -777,7 +819,7 @@ namespace ReportManagerLib
             sql += " group by D.userCount,B.WorkType,E.ParamValueName,A.SalaryId,F.OrderId \n";
             sql += " order by B.workType,F.OrderId \n";
             DataTable dataTable = new DataTable();
-            DataSource.Query(sql, null, dataTable);
+            DataSource.Query(sql, pl, dataTable);
             return dataTable;
         }
         public DataTable calTempToal(string asdf, string beginYear, string beginMonth, string endYear, string endMonth, string condition)
@@ -791,15 +833,17 @@ namespace ReportManagerLib
                 " left join ( \n" +
                 " select count(*) as userCount,g.worktype from \n" +
                 " (select x.userid,y.worktype from Hr_salary x,system_users y \n" +
-                " where x.userid=y.userid and x.SYear>='" + beginYear + "' and x.SMonth>='" + beginMonth + "' and x.SYear<='" + endYear + "' and x.SMonth<='" + endMonth + "' \n" +
-                " and y.departmentid in (" + asdf + ") \n" +
+                " where x.userid=y.userid and x.SYear*100+x.SMonth between @BeginYearMonth and @EndYearMonth \n" +
+                " and y.departmentid in (Select F1 From dbo.f_splitstr(@DepartmentID,',')) \n" +
                 " and y.worktype is not null \n" +
                 " group by x.userid,y.worktype) g \n" +
                 " group by g.worktype \n" +
                 " ) D on B.workType = D.workType \n" +
-                " Where A.SYear>='" + beginYear + "' and A.SMonth>='" + beginMonth + "' and A.SYear<='" + endYear + "' and A.SMonth<='" + endMonth + "' \n" +
-                " and s.departmentid  in (" + asdf + ") \n" +
+                " Where A.SYear*100+A.SMonth between @BeginYearMonth and @EndYearMonth \n" +
+                " and s.departmentid  in (Select F1 From dbo.f_splitstr(@DepartmentID,',')) \n" +
                 " and B.worktype is not null \n";
+            ParameterList pl = YearMonthParameters(beginYear, beginMonth, endYear, endMonth);
+            pl.addParameter("@DepartmentID", asdf);
             if (!condition.Equals(""))
             {
                 sql += condition + "\n";
@@ -807,7 +851,7 @@ namespace ReportManagerLib
             sql += " group by D.userCount,B.WorkType,E.ParamValueName,A.SalaryId,F.OrderId \n";
             sql += " order by B.workType,F.OrderId \n";
             DataTable dataTable = new DataTable();
-            DataSource.Query(sql, null, dataTable);
+            DataSource.Query(sql, pl, dataTable);
             return dataTable;
         }
 
@@ -823,18 +867,21 @@ namespace ReportManagerLib
         public DataTable getByPayType(string depId, string beginYear, string beginMonth, string endYear, string endMonth,string salarys)
         {
             string sql = " select sum(x.personmoney) as ToTalMoney,count(*) as userCount,x.paytype,x.salaryId,x.orderId from ( \n" +
-                " select a.userid,d.departmentid,d.fatherdepartmentid,d.departmentName,a.personmoney,g.salaryId, case when (b.bankcode=null or b.bankcode='') then 2 else isNull(f.paytype,1) end as paytype,g.orderId \n" +
+                " select a.userid,d.departmentid,d.fatherdepartmentid,d.departmentName,a.personmoney,g.salaryId, case when (b.bankcode is null or b.bankcode='') then 2 else isNull(f.paytype,1) end as paytype,g.orderId \n" +
                 " from HR_Salary A WITH(NOLOCK)  \n" +
                 " left join system_users b WITH(NOLOCK)  on a.userid =b.userid \n" +
                 " left join system_department d WITH(NOLOCK)  on b.departmentid = d.departmentid \n" +
                 " left join HR_SalaryPayRelation f WITH(NOLOCK)  on a.syear=f.syear and a.smonth = f.smonth and a.userid=f.userid \n" +
                 " left join hr_salaryset g WITH(NOLOCK)  on a.salaryid=g.salaryId \n" +
-                " Where b.isdifficulty in (1,2,3) and A.SYear>='" + beginYear + "' and A.SMonth>='" + beginMonth + "' and A.SYear<='" + endYear + "' and A.SMonth<='" + endMonth + "' \n" +
-                " and d.departmentId = "+depId+" \n";
+                " Where b.isdifficulty in (1,2,3) and A.SYear*100+A.SMonth between @BeginYearMonth and @EndYearMonth \n" +
+                " and d.departmentId = @DepartmentID \n";
 
+            ParameterList pl = YearMonthParameters(beginYear, beginMonth, endYear, endMonth);
+            pl.addParameter("@DepartmentID", depId);
             if (!salarys.Equals(""))
             {
-                sql += " and g.salaryid in ("+salarys+") \n";
+                sql += " and g.salaryid in (Select F1 From dbo.f_splitstr(@SalaryID,',')) \n";
+                pl.addParameter("@SalaryID", salarys);
             }
             
             sql += " ) x \n" +
@@ -842,26 +889,29 @@ namespace ReportManagerLib
                 " order by x.paytype,x.orderId \n";
 
             DataTable dataTable = new DataTable();
-            DataSource.Query(sql, null, dataTable);
+            DataSource.Query(sql, pl, dataTable);
             return dataTable;
         }
 
         public DataTable getByPayTypeTempToal(string asdf, string beginYear, string beginMonth, string endYear, string endMonth, string salarys)
         {
             string sql = " select sum(x.personmoney) as ToTalMoney,count(*) as userCount,x.paytype,x.salaryId,x.orderId from ( \n" +
-                " select a.userid,d.departmentid,d.fatherdepartmentid,a.personmoney,g.salaryId, case when (b.bankcode=null or b.bankcode='') then 2 else isNull(f.paytype,1) end as paytype,e.departmentName ,g.orderId \n" +
+                " select a.userid,d.departmentid,d.fatherdepartmentid,a.personmoney,g.salaryId, case when (b.bankcode is null or b.bankcode='') then 2 else isNull(f.paytype,1) end as paytype,e.departmentName ,g.orderId \n" +
                 " from HR_Salary A WITH(NOLOCK)  \n" +
                 " left join system_users b WITH(NOLOCK)  on a.userid =b.userid \n" +
                 " left join system_department d WITH(NOLOCK)  on b.departmentid = d.departmentid \n" +
                 " left join system_department e WITH(NOLOCK)  on d.fatherdepartmentid = e.departmentid \n" +
                 " left join HR_SalaryPayRelation f WITH(NOLOCK)  on a.syear=f.syear and a.smonth = f.smonth and a.userid=f.userid \n" +
                 " left join hr_salaryset g WITH(NOLOCK)  on a.salaryid=g.salaryId \n" +
-                " Where b.isdifficulty in (1,2,3) and A.SYear>='" + beginYear + "' and A.SMonth>='" + beginMonth + "' and A.SYear<='" + endYear + "' and A.SMonth<='" + endMonth + "' \n" +
-                " and d.departmentid in (" + asdf + ") \n";
+                " Where b.isdifficulty in (1,2,3) and A.SYear*100+A.SMonth between @BeginYearMonth and @EndYearMonth \n" +
+                " and d.departmentid in (Select F1 From dbo.f_splitstr(@DepartmentID,',')) \n";
 
+            ParameterList pl = YearMonthParameters(beginYear, beginMonth, endYear, endMonth);
+            pl.addParameter("@DepartmentID", asdf);
             if (!salarys.Equals(""))
             {
-                sql += " and g.salaryid in (" + salarys + ") \n";
+                sql += " and g.salaryid in (Select F1 From dbo.f_splitstr(@SalaryID,',')) \n";
+                pl.addParameter("@SalaryID", salarys);
             }
             
             sql += " ) x \n" +
@@ -869,28 +919,30 @@ namespace ReportManagerLib
                 " order by x.paytype,x.orderId \n";
 
             DataTable dataTable = new DataTable();
-            DataSource.Query(sql, null, dataTable);
+            DataSource.Query(sql, pl, dataTable);
             return dataTable;
         }
 
         public DataTable getByPayTypeToal(string beginYear, string beginMonth, string endYear, string endMonth, string salarys)
         {
             string sql = " select sum(personmoney) as ToTalMoney ,count(*) as userCount,paytype,salaryId,orderId  \n" +
-                " from(select a.personmoney, case when (b.bankcode=null or b.bankcode='') then 2 else isNull(f.paytype,1) end as paytype,g.salaryId,g.orderId from HR_Salary A WITH(NOLOCK)  \n" +
+                " from(select a.personmoney, case when (b.bankcode is null or b.bankcode='') then 2 else isNull(f.paytype,1) end as paytype,g.salaryId,g.orderId from HR_Salary A WITH(NOLOCK)  \n" +
                 " left join system_users b WITH(NOLOCK)  on a.userid =b.userid \n" +
                 " left join HR_SalaryPayRelation f WITH(NOLOCK)  on a.syear=f.syear and a.smonth = f.smonth and a.userid=f.userid \n" +
                 " left join hr_salaryset g WITH(NOLOCK)  on a.salaryid=g.salaryId \n" +
-                " Where b.isdifficulty in (1,2,3) and A.SYear>='" + beginYear + "' and A.SMonth>='" + beginMonth + "' and A.SYear<='" + endYear + "' and A.SMonth<='" + endMonth + "' \n";
+                " Where b.isdifficulty in (1,2,3) and A.SYear*100+A.SMonth between @BeginYearMonth and @EndYearMonth \n";
+            ParameterList pl = YearMonthParameters(beginYear, beginMonth, endYear, endMonth);
             if (!salarys.Equals(""))
             {
-                sql += " and g.salaryid in (" + salarys + ") \n";
+                sql += " and g.salaryid in (Select F1 From dbo.f_splitstr(@SalaryID,',')) \n";
+                pl.addParameter("@SalaryID", salarys);
             }
 
             sql +=  ") temp \n";                
             sql +=" group by paytype,salaryid,orderId \n order by paytype,orderId \n";
                 
             DataTable dataTable = new DataTable();
-            DataSource.Query(sql, null, dataTable);
+            DataSource.Query(sql, pl, dataTable);
             return dataTable;
         }
 
@@ -910,7 +962,7 @@ namespace ReportManagerLib
             }
             catch
             {
-                return dt;
+                throw;
             }
         }
 
@@ -930,7 +982,7 @@ namespace ReportManagerLib
             }
             catch
             {
-                return dt;
+                throw;
             }
         }
 
