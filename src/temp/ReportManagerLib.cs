@@ -42,7 +42,7 @@ insert into @qingjia(RowNo,TaskID,TermID,TotalCount)
             {
                 sql += Condition;
             }
-            sql += @" select d.AncestorName DepartmentName,u3.UserName UnusualUserName,a.开始日期 ChangeBeginDate,
+            sql += @" select d.AncestorName DepartmentName,u3.UserName UnusualUserName,
 		case when ISDATE(a.开始日期)=1 then a.开始日期 else e.开始日期 end ChangeBeginDate,
 		case when ISDATE(a.结束日期)=1 then a.结束日期 else e.结束日期 end ChangeEndDate,
 		case when ISDATE(a.开始日期)=1 then CONVERT(FLOAT,a.请假天数) else CONVERT(FLOAT,e.请假天数) end  Days,
@@ -150,7 +150,7 @@ Where RowNo BETWEEN " + ((PageIndex - 1) * PageSize + 1) + " AND " + PageIndex *
                 pl.clareParameters();
                 return result;
             }
-            catch { return result; }
+            catch { throw; }
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ Where RowNo BETWEEN " + ((PageIndex - 1) * PageSize + 1) + " AND " + PageIndex *
                 pl.clareParameters();
                 return result;
             }
-            catch { return result; }
+            catch { throw; }
         }
 
 
@@ -193,7 +193,7 @@ Where RowNo BETWEEN " + ((PageIndex - 1) * PageSize + 1) + " AND " + PageIndex *
                 pl.clareParameters();
                 return result;
             }
-            catch { return result; }
+            catch { throw; }
         }
 
         /// <summary>
@@ -210,7 +210,7 @@ Where RowNo BETWEEN " + ((PageIndex - 1) * PageSize + 1) + " AND " + PageIndex *
                 pl.clareParameters();
                 return result;
             }
-            catch { return result; }
+            catch { throw; }
         }
 
         public DataTable UserCountDetailQuery(Hashtable ht)
@@ -224,7 +224,7 @@ Where RowNo BETWEEN " + ((PageIndex - 1) * PageSize + 1) + " AND " + PageIndex *
                 pl.clareParameters();
                 return result;
             }
-            catch { return result; }
+            catch { throw; }
         }
 
         // 获取请假类别

@@ -31,6 +31,7 @@ namespace ReportManagerLib.Tests
             hr.getUnusualRecord(" And a.ReasonKind='1'");
             Assert.Equal(2, Regex.Matches(Sql, "And a.ReasonKind='1'").Count);
             Assert.Equal(2, Regex.Matches(Sql, "DR.UserID='7'").Count);
+            Assert.Single(Regex.Matches(Sql, "ChangeBeginDate"));
         }
 
         [Fact]
@@ -38,7 +39,7 @@ namespace ReportManagerLib.Tests
         {
             Login();
             new HrReport().getUserAgeAll("1,2", "3", "1", "7", "2025-01-01", "2025-12-31", "1,2");
-            Assert.Contains("where 1=1  And a.isDifficulty <> 0  and a.departmentId IN(1,2)  and a.workType IN(3)  and a.UserType IN(1)  and a.workDate >= '2025-01-01' \n"
+            Assert.Contains("where 1=1  And a.isDifficulty <> 0  and a.departmentId IN(1,2)  and a.workType IN(3)  and a.UserType IN('1')  and a.workDate >= '2025-01-01' \n"
                 + " and a.workDate <= '2025-12-31' \n and a.IsDifficulty in (1,2) \n And Exists(Select 1 From System_UserDepartmentRight R Where R.UserID=7 And a.DepartmentID=R.DepartmentID) \n", Sql);
         }
 
@@ -64,6 +65,8 @@ namespace ReportManagerLib.Tests
             Assert.Contains("A.workType IN('3',4) ", Sql);
             Assert.Contains("a.Sex in (2) ", Sql);
             Assert.Contains("ForceDate <='2025-06-30' group by UserId", Sql);
+            hr.getUserLevelTotal("0", "0", "1,2", "7", "", "", "");
+            Assert.Contains("A.UserType IN('1','2') ", Sql);
 
             hr.getPublicCash("1,2;x", "3-", "0", "", "", "O'Neil", "0,1", "1", "7");
             Assert.Contains("z.DepartmentID IN (1,2 )", Sql);
@@ -88,6 +91,11 @@ namespace ReportManagerLib.Tests
             hr.getUserLevelTotal("0", "0", "0", "7", "", "", "", "", "");
             Assert.Contains("ForceDate <='" + DateTime.Now.ToString("yyyy-MM-dd") + "'", Sql);
             Assert.DoesNotContain("hc.ForceDate,'1900-01-01'", Sql);
+
+            hr.getUserAgeAll("0", "0", "1,2", "7", "", "", "", "", "2");
+            Assert.Contains("a.UserType IN('1','2') ", Sql);
+            Assert.Contains("a.Sex in (2) ", Sql);
+            Assert.Contains("WHERE ForceDate <='" + DateTime.Now.ToString("yyyy-MM-dd") + "'", Sql);
         }
 
         [Fact]
@@ -96,9 +104,9 @@ namespace ReportManagerLib.Tests
             Login();
             HrReport hr = new HrReport();
             hr.getUserInsuranceAddReport("2025", "12", "0", "0", "0");
-            Assert.Contains("DATEDIFF(day,'2026-01-01',C.EndDate) <0", Sql);
+            Assert.Contains("DATEDIFF(day,'2026-01-01',C.BeginDate) <0", Sql);
             hr.getUserInsuranceAddReport("2025", "5", "3,4", "2", "0");
-            Assert.Contains("DATEDIFF(day,'2025-6-01',C.EndDate) <0", Sql);
+            Assert.Contains("DATEDIFF(day,'2025-6-01',C.BeginDate) <0", Sql);
             Assert.Contains("a.DepartmentID In (3,4 )", Sql);
             Assert.Contains("and a.post=2", Sql);
             Assert.DoesNotContain("a.business", Sql);
@@ -210,6 +218,7 @@ namespace ReportManagerLib.Tests
             hr.DepartmentPostReport("2025", "12");
             Assert.Contains("set @Year=2025 \n  set @Month=12 \n", Sql);
             Assert.Contains("'And DepartmentID in (3,4)'", Sql);
+            Assert.Contains(" from #Temp4 Where PostID Is Not Null \n group by PostID", Sql);
             Assert.Throws<FormatException>(() => hr.DepartmentPostReport("二〇二五", "12"));
         }
 

@@ -38,7 +38,7 @@ namespace ReportManagerLib
             if (workType != null && !workType.Equals("0") && !workType.Equals(""))
                 sWhere += " and a.workType IN(" + FilterIdList(workType) + ") ";
             if (UserType != null && !UserType.Equals("0") && !UserType.Equals(""))
-                sWhere += " and a.UserType IN(" + UserType + ") ";
+                sWhere += " and a.UserType IN(" + PublicFuction.FormatIN(UserType) + ") ";
             if (BeginDate != null && !BeginDate.Equals(""))
                 sWhere += " and a.workDate >= '" + SqlText(BeginDate) + "' \n";
             if (EndDate != null && !EndDate.Equals(""))
@@ -94,13 +94,17 @@ namespace ReportManagerLib
             if (workType != null && !workType.Equals("0") && !workType.Equals(""))
                 sWhere += " and a.workType IN(" + FilterIdList(workType) + ") ";
             if (UserType != null && !UserType.Equals("0") && !UserType.Equals(""))
-                sWhere += " and a.UserType IN(" + UserType + ") ";
+                sWhere += " and a.UserType IN(" + PublicFuction.FormatIN(UserType) + ") ";
             if (BeginDate != null && !BeginDate.Equals(""))
                 sWhere += " and a.workDate >= '" + SqlText(BeginDate) + "' \n";
             if (EndDate != null && !EndDate.Equals(""))
                 sWhere += " and a.workDate <= '" + SqlText(EndDate) + "' \n";
             if (isDifficulty != null && !isDifficulty.Equals(""))
                 sWhere += " and a.IsDifficulty in (" + FilterIdList(isDifficulty) + ") \n";
+            if (Sex != null && !Sex.Equals("") && !Sex.Equals("0"))
+                sWhere += " and a.Sex in (" + FilterIdList(Sex) + ") \n";
+            if (UserEndDate == null || UserEndDate.Equals(""))
+                UserEndDate = System.DateTime.Now.ToString("yyyy-MM-dd");
             sWhere += " And Exists(Select 1 From System_UserDepartmentRight R Where R.UserID="
                 + PublicFuction.CNullToInt64(UserID) + " And IsNull(E.NewDep,E.NowDep)=R.DepartmentID) \n";
             string sql = " create table #temp (sequenceId int,usercount int,rate decimal(5,2), Age int ) \n"
@@ -360,7 +364,7 @@ namespace ReportManagerLib
             if (workType != null && !workType.Equals("0") && !workType.Equals(""))
                 sWhere += " and A.workType IN(" + FilterIdList(workType) + ") ";
             if (UserType != null && !UserType.Equals("0") && !UserType.Equals(""))
-                sWhere += " and A.UserType IN(" + UserType + ") ";
+                sWhere += " and A.UserType IN(" + PublicFuction.FormatIN(UserType) + ") ";
             if (BeginDate != null && !BeginDate.Equals(""))
                 sWhere += " and a.workDate >= '" + SqlText(BeginDate) + "' \n";
             if (EndDate != null && !EndDate.Equals(""))

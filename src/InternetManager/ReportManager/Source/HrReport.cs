@@ -422,12 +422,12 @@ And B.ID Is Null
             if (PublicFuction.CStrToInt(Month) == 12)
             {
 
-                sqlText += "And DATEDIFF(day,'" + (PublicFuction.CStrToInt(Year) + 1).ToString() + "-01-01',C.EndDate) <0 \n";
+                sqlText += "And DATEDIFF(day,'" + (PublicFuction.CStrToInt(Year) + 1).ToString() + "-01-01',C.BeginDate) <0 \n";
             }
             else
             {
 
-                sqlText += "And DATEDIFF(day,'" + SqlText(Year) + "-" + (PublicFuction.CStrToInt(Month) + 1).ToString() + "-01',C.EndDate) <0 \n";
+                sqlText += "And DATEDIFF(day,'" + SqlText(Year) + "-" + (PublicFuction.CStrToInt(Month) + 1).ToString() + "-01',C.BeginDate) <0 \n";
             }
 
             sqlText += " And Exists(Select 1 From System_UserDepartmentRight R Where R.UserID=" + System.Web.HttpContext.Current.Session["UserID"].ToString() + " And a.DepartmentID=R.DepartmentID) \n";

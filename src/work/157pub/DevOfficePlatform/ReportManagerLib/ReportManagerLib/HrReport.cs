@@ -358,7 +358,7 @@ left join system_paramvalue cdpv WITH(NOLOCK) on cd.IsCancleWorkNo = cdpv.paramv
 				" \n" +
 				" select @sql=@sql+',sum(case PostID when '''+PostID+''' then PeopleNumber else 0 end) as '+PostID " +
 				" \n" +
-				" from #Temp4 " +
+				" from #Temp4 Where PostID Is Not Null " +
 				" \n" +
 				" group by PostID " +
 				" \n" +
@@ -527,7 +527,7 @@ left join system_paramvalue cdpv WITH(NOLOCK) on cd.IsCancleWorkNo = cdpv.paramv
 				" declare @sql varchar(8000) \n" +
 				" select @sql='' \n" +
 				" select @sql=@sql+',sum(case PostID when '''+PostID+''' then PeopleNumber else 0 end) as '+PostID \n" +
-				" from #Temp4 \n" +
+				" from #Temp4 Where PostID Is Not Null \n" +
 				" group by PostID \n" +
 				" declare @sqlexe varchar(8000) \n" +
 				" set @sqlexe='Select C.*,B.* From  #PowerDepartment A left Join ( select DepartmentID '+@sql+' from #Temp4 group by DepartmentID ) B On A.DepartmentID=B.DepartmentID ' \n" +
