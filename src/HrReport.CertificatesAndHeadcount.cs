@@ -89,9 +89,9 @@ Where A.insuranceType='2' And A.insuranceInfo in (1)
  INNER JOIN System_UserDepartmentRight DR WITH(NOLOCK) ON Y.DepartmentID=DR.DepartmentID AND  DR.UserID="+COSystemLib.Ado.SystemUsers.UserID+@" 
 ";
 			string strOrderBy=" z.OrderStr,A.RegisterTime";
-			int Flag=1;
-			DataTable dt=new DataTable();
-			DataSource.Query_Page(strFrom,strField,strOrderBy,Condition,PageSize,PageIndex,Flag,out dt);
+			int isAscending=1;
+			DataTable dt;
+			DataSource.Query_Page(strFrom,strField,strOrderBy,Condition,PageSize,PageIndex,isAscending,out dt);
 			return dt;
 		}
 		public DataTable getCertificate(string departmentId,string post,string business,string begindate,string enddate,string certificateName)
@@ -254,7 +254,7 @@ Where A.insuranceType='2' And A.insuranceInfo in (1)
 		}
 		public DataTable getMonthAveragePers(string departmentIds,string year)
 		{
-			string year1 = PublicFuction.CNullToStr((PublicFuction.CStrToInt(year) + 1));
+			string nextYear = PublicFuction.CNullToStr(PublicFuction.CStrToInt(year) + 1);
 			year = EscapeSqlText(year);
 			string sql;
 			sql=" declare @month int,@count1 int,@count2 int,@count3 int,@count4 int "+
@@ -279,8 +279,8 @@ Where A.insuranceType='2' And A.insuranceInfo in (1)
 				"begin "+
 				"SELECT @count1=ISNULL(sum(a.fixedPers),0) FROM System_users a "+
 				"left join system_department b on a.departmentId=b.departmentId "+
-				"WHERE 1=1 and ((a.Isdifficulty in (1,2) and a.workDate<'"+year1+"'+'-1-1' ) "+
-				"or ( a.isdifficulty =3 and a.children>='"+year1+"-1-1' and a.workdate<'"+year1+"-1-1')) "+
+				"WHERE 1=1 and ((a.Isdifficulty in (1,2) and a.workDate<'"+nextYear+"'+'-1-1' ) "+
+				"or ( a.isdifficulty =3 and a.children>='"+nextYear+"-1-1' and a.workdate<'"+nextYear+"-1-1')) "+
 				"";
 			if(departmentIds!=null&&!departmentIds.Equals(""))
 			{
@@ -313,7 +313,7 @@ Where A.insuranceType='2' And A.insuranceInfo in (1)
 
 		public DataTable getEveryMonthPers(string post,string year)
 		{
-			string year1 = PublicFuction.CNullToStr((PublicFuction.CStrToInt(year) + 1));
+			string nextYear = PublicFuction.CNullToStr(PublicFuction.CStrToInt(year) + 1);
 			year = EscapeSqlText(year);
 			post = SanitizeIdList(post);
 			string  sql;
@@ -336,8 +336,8 @@ Where A.insuranceType='2' And A.insuranceInfo in (1)
 				"else  "+
 				"begin  "+
 				"SELECT @count2=ISNULL(sum(a.fixedPers),0) FROM System_users a "+
-				"WHERE 1=1 and ((a.Isdifficulty in (1,2) and a.workDate<'"+year1+"-1-1' ) "+
-				"or ( a.isdifficulty =3 and a.children>='"+year1+"-1-1' and a.workdate<'"+year1+"-1-1')) "+
+				"WHERE 1=1 and ((a.Isdifficulty in (1,2) and a.workDate<'"+nextYear+"-1-1' ) "+
+				"or ( a.isdifficulty =3 and a.children>='"+nextYear+"-1-1' and a.workdate<'"+nextYear+"-1-1')) "+
 				"and a.post = "+post+"  "+		
 				"end "+
 				" insert into #temp values(@month,@count1,@count2,(@count1 +@count2)/2) "+

@@ -600,7 +600,7 @@ t.paramValueName As insuranceTypeName,F.ParamValueName WorkTypeName, Case when  
             string OrderByColumn = @" z.OrderStr ,A.EndDate";
             int isAscending = 1;
 
-            DataTable dt = new DataTable();
+            DataTable dt;
             DataSource.Query_Page(TableOrViewName, ColumnName, OrderByColumn, Condition, PageSize, PageIndex, isAscending, out dt);
             return dt;
         }

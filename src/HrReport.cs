@@ -110,11 +110,9 @@ left join system_paramvalue cdpv WITH(NOLOCK) on cd.IsCancleWorkNo = cdpv.paramv
 
 		public ReturnCode ReBuildUserInfo(System.Collections.Hashtable ht)
 		{
-			ReturnCode rt = new ReturnCode();
 			ParameterList pl = PublicFunction.Hashtable2PlNoTrans(ht);
 			pl.addParameter("@UserID",System.Data.SqlDbType.BigInt,0,SystemUsers.UserID);
-			rt = DataSource.RunProc("HR_UserInfoRegister_Update",pl);
-			return rt;
+			return DataSource.RunProc("HR_UserInfoRegister_Update",pl);
 		}
 
 		public DataSet DepartmentPostINOUT(System.Collections.Hashtable ht,string UserID)

@@ -206,7 +206,7 @@ namespace ReportManagerLib
         {
             StringBuilder strOutText = new StringBuilder();
             ReportReplace(ref strOutText, Content, dt);
-            return Convert(strOutText.ToString()).ToString();
+            return Convert(strOutText.ToString());
         }
 
         private string ReportReplace(ref StringBuilder strOutText, string Content, DataTable dt)
@@ -303,7 +303,7 @@ namespace ReportManagerLib
 
                     for (int l = 0; l < dt.Columns.Count; l++)
                     {
-                        if (StrContentTemp.ToString().IndexOf("(" + dt.Columns[l].ColumnName + ")") > 0)
+                        if (StrContentTemp.IndexOf("(" + dt.Columns[l].ColumnName + ")") > 0)
                         {
                             StrContentTemp = StrContentTemp.Replace("(" + dt.Columns[l].ColumnName + ")", dt.Rows[k][l].ToString());
                         }
@@ -343,7 +343,7 @@ namespace ReportManagerLib
 
                     for (int l = 0; l < dt.Columns.Count; l++)
                     {
-                        if (contents.ToString().IndexOf("(" + dt.Columns[l].ColumnName + ")") > 0)
+                        if (contents.IndexOf("(" + dt.Columns[l].ColumnName + ")") > 0)
                         {
                             contents = contents.Replace("(" + dt.Columns[l].ColumnName + ")", dt.Rows[k][l].ToString());
                         }
@@ -358,7 +358,7 @@ namespace ReportManagerLib
 
                 }
             }
-            return Convert(strOutText.ToString()).ToString();
+            return Convert(strOutText.ToString());
         }
         /// <summary>
         /// 根据报表ID 通用替换
@@ -432,7 +432,7 @@ namespace ReportManagerLib
                 return strOutText.ToString();
             }
 
-            return Convert(strOutText.ToString()).ToString();
+            return Convert(strOutText.ToString());
         }
 
         public string ReplaceBeginEndBySelf(string Content, string BeginName, string EndName, DataTable dt, int BlankRow)
@@ -453,7 +453,7 @@ namespace ReportManagerLib
 
             String str_section = Content.Substring(i, j - i + 4);
             StringBuilder strText = new StringBuilder();
-            string strTemp = "";
+            string strTemp;
 
             int BlankRow_new = dt.Rows.Count > 0 ? dt.Rows.Count : BlankRow;
             BlankRow_new = BlankRow_new < BlankRow ? BlankRow : BlankRow_new;
@@ -1001,7 +1001,7 @@ End";
         /// <returns></returns>
         public int deleteReport(string Id)
         {
-            this.Parameters.addConditions("AND", "IsSys<>1 And ID=" + Id.ToString());
+            this.Parameters.addConditions("AND", "IsSys<>1 And ID=" + Id);
             return this.submit(OperatorType.eDelete);
         }
 

@@ -63,7 +63,7 @@ namespace ReportManagerLib
 
             // 20160629 --start 因为删除了department表里的数据，存放了多机构，worktype写的tinyint，导致查询输错，所以增加条件设置了。全页面搜索banch就可以找到了
             int login_iswork = PublicFuction.CNullToInt(new SystemParamValue().getParamValue("1040051324", "9"));
-            bool is_worke = (login_iswork ==0 ? true : false);
+            bool is_worke = login_iswork == 0;
 
             if (is_worke)
             {
@@ -380,7 +380,7 @@ namespace ReportManagerLib
 
             // 20160629 --start 因为删除了department表里的数据，存放了多机构，worktype写的tinyint，导致查询输错，所以增加条件设置了。全页面搜索banch就可以找到了
             int login_iswork = PublicFuction.CNullToInt(new SystemParamValue().getParamValue("1040051324", "9"));
-            bool is_worke = (login_iswork ==0 ? true : false);
+            bool is_worke = login_iswork == 0;
 
             if (is_worke)
             {

@@ -27,12 +27,10 @@ namespace ReportManagerLib.ExcelReport
             StringBuilder dsNodeBuilder = new StringBuilder(@"<?xml version=""1.0"" encoding=""UTF-8"" ?><data>");
             if (dataSources != null)
             {
-                StringBuilder childDs;
                 DataRow[] rows =  dataSources.Select(" FatherID=0");
                 for (int i = 0; i < rows.Length; i++)
                 {
                     DataRow dr = rows[i];
-                    int FatherID = PublicFuction.CNullToInt(dr["FatherID"]);
                     int ID = PublicFuction.CNullToInt(dr["DataSourceID"]);
                     string name = PublicFuction.CNullToStr(dr["DataSourceName"]);
                     string tip = PublicFuction.CNullToStr(dr["Tip"]);
@@ -43,8 +41,7 @@ namespace ReportManagerLib.ExcelReport
 
                         dsNodeBuilder.Append(string.Format(projectTemp, name, tip));
                         //加入子节点
-                        childDs = GetChildDataSouceXml(dataSources, ID);
-                        dsNodeBuilder.Append(childDs);
+                        dsNodeBuilder.Append(GetChildDataSourceXml(dataSources, ID));
                         dsNodeBuilder.Append("</project>");
                     }
                     else
@@ -86,31 +83,26 @@ namespace ReportManagerLib.ExcelReport
 
 
 
-        private StringBuilder GetChildDataSouceXml(DataTable dt, int fatherID)
+        private StringBuilder GetChildDataSourceXml(DataTable dt, int fatherID)
         {
             DataRow[] rows = dt.Select(" FatherID=" + fatherID);
             StringBuilder sb = new StringBuilder("");
             for (int i = 0; i < rows.Length; i++)
             {
                 DataRow dr = rows[i];
-                int FatherID = PublicFuction.CNullToInt(dr["FatherID"]);
                 int ID = PublicFuction.CNullToInt(dr["DataSourceID"]);
                 string name = PublicFuction.CNullToStr(dr["DataSourceName"]);
                 string tip = PublicFuction.CNullToStr(dr["Tip"]);
                 bool isLeaf = PublicFuction.CNullToInt(dr["IsLeaf"]) == 1;
-                string dataURL;
-                string descURL;
                 if (!isLeaf)
                 {
                     sb.Append(string.Format(projectTemp, name, tip));
                     //加入子节点
-                    sb.Append(GetChildDataSouceXml(dt, ID));
+                    sb.Append(GetChildDataSourceXml(dt, ID));
                     sb.Append("</project>");
                 }
                 else
                 {
-                    dataURL = this.iPath + PublicFuction.CNullToStr(dr["DataURL"]);
-                    descURL = this.iPath + PublicFuction.CNullToStr(dr["DescURL"]);
                     sb.Append(this.GetDsNodeXmlStr(dr, ID, name));
                 }
             }

@@ -55,7 +55,7 @@ namespace ReportManagerLib.ExcelReport
             ParameterList para = new ParameterList();
             para.addParameter("@RowID", System.Data.SqlDbType.BigInt, 0, Convert.ToInt64(BillUserID));
             para.addParameter("@PrintType", System.Data.SqlDbType.TinyInt, 0, 1);
-            ReturnCode rt = DataSource.RunProc("Charge_Bill_GetUsedMasterForAll", para, dt);
+            DataSource.RunProc("Charge_Bill_GetUsedMasterForAll", para, dt);
 
             return PublicFunction.Data2Json(dt);
         }
@@ -70,7 +70,7 @@ namespace ReportManagerLib.ExcelReport
             ParameterList para = new ParameterList();
             para.addParameter("@BillUsedID", System.Data.SqlDbType.BigInt, 0, Convert.ToInt64(BillUserID));
             para.addParameter("@PrintType", System.Data.SqlDbType.TinyInt, 0, 1);
-            string storeName = "";
+            string storeName;
             if (IsMerge == "2")
             {
                 storeName = "Charge_Bill_DisplayForAllMergePre";
@@ -83,7 +83,7 @@ namespace ReportManagerLib.ExcelReport
             {
                 storeName = "Charge_Bill_DisplayForAll";
             }
-            ReturnCode rt = DataSource.RunProc(storeName, para, dt);
+            DataSource.RunProc(storeName, para, dt);
 
             return PublicFunction.Data2Json(dt);
         }
@@ -99,9 +99,8 @@ namespace ReportManagerLib.ExcelReport
             para.addParameter("@BillUsedID", System.Data.SqlDbType.BigInt, 0, Convert.ToInt64(BillUserID));
             para.addParameter("@ChargeItemlist", System.Data.SqlDbType.VarChar, 1000, ChargeItemlist);
             para.addParameter("@PrintType", System.Data.SqlDbType.TinyInt, 0, 1);
-            string storeName = "";
-            storeName = "Charge_Bill_DisplayForAll_ChargeItem";
-            ReturnCode rt = DataSource.RunProc(storeName, para, dt);
+            string storeName = "Charge_Bill_DisplayForAll_ChargeItem";
+            DataSource.RunProc(storeName, para, dt);
 
             return PublicFunction.Data2Json(dt);
         }
@@ -148,7 +147,7 @@ namespace ReportManagerLib.ExcelReport
             ParameterList para = new ParameterList();
             para.addParameter("@RowID", System.Data.SqlDbType.BigInt, 0, Convert.ToInt64(BillUserID));
             para.addParameter("@PrintType", System.Data.SqlDbType.TinyInt, 0, 1);
-            ReturnCode rt = DataSource.RunProc("Charge_Bill_GetSalesUsedMasterForAll", para, dt);
+            DataSource.RunProc("Charge_Bill_GetSalesUsedMasterForAll", para, dt);
 
             return PublicFunction.Data2Json(dt);
         }
@@ -163,7 +162,7 @@ namespace ReportManagerLib.ExcelReport
             ParameterList para = new ParameterList();
             para.addParameter("@BillUsedID", System.Data.SqlDbType.BigInt, 0, Convert.ToInt64(BillUserID));
             para.addParameter("@PrintType", System.Data.SqlDbType.TinyInt, 0, 1);
-            string storeName = "";
+            string storeName;
             if (IsMerge == "2")
             {
                 storeName = "Charge_Bill_SalesDisplayForAllMerge";
@@ -176,7 +175,7 @@ namespace ReportManagerLib.ExcelReport
             {
                 storeName = "Charge_Bill_SalesDisplayForAll";
             }
-            ReturnCode rt = DataSource.RunProc(storeName, para, dt);
+            DataSource.RunProc(storeName, para, dt);
 
             return PublicFunction.Data2Json(dt);
         }

@@ -24,7 +24,7 @@ namespace ReportManagerLib.ExcelReport
         public string GetDataSourceDesc(EDataSourceType type)
         {
             SystemParamValue pamV = new SystemParamValue();
-            p303534021 = PublicFuction.CNullToInt((object)pamV.getParamValue("303534021", "1"));
+            p303534021 = PublicFuction.CNullToInt(pamV.getParamValue("303534021", "1"));
             switch (type)
             {
                 case EDataSourceType.UserInfo:
@@ -202,7 +202,7 @@ namespace ReportManagerLib.ExcelReport
         /// <returns></returns>
         private string GetDesc()
         {
-            int dataSourceID = HttpContext.Current.Request["DataSourceID"] != null ? PublicFuction.CNullToInt((object)HttpContext.Current.Request["DataSourceID"]) : 0;
+            int dataSourceID = HttpContext.Current.Request["DataSourceID"] != null ? PublicFuction.CNullToInt(HttpContext.Current.Request["DataSourceID"]) : 0;
             if (dataSourceID == 0)
             {
                 return string.Empty;
@@ -210,7 +210,7 @@ namespace ReportManagerLib.ExcelReport
             else
             {
                 string sql = @"Select A.* From System_ExcelReportDataSourceDesc A WITH(NOLOCK) Where A.DataSourceID=@DataSourceID Order By A.OrderID,A.ID ";
-                COSystemLib.Base.ParameterList pList = new COSystemLib.Base.ParameterList();
+                ParameterList pList = new ParameterList();
                 pList.addParameter("@DataSourceID", SqlDbType.Int, 0, dataSourceID);
 
                 DataTable dt = new DataTable();

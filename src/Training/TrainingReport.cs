@@ -393,8 +393,7 @@ Select @ManageDepartmentsID=ManageDepartmentsID FROM System_UserPermission Where
             }
             else
             {
-                DataTable result = new DataTable();
-                return result;
+                return new DataTable();
             }
             sql += @" declare @Sql varchar (max) 
  set @Sql=' insert into #ReportLessonPost Select LessonID,LessonName ,'''+@PostID+''' As PostID From Hr_TrainingLesson Where '',''+PostID+'','' like (''%,'+@PostID+',%'') Or PostID is null Or PostID='''' ' 
@@ -427,9 +426,9 @@ Set @ExecSql='insert into #ReportPostRating
  Drop Table #ReportPostRating  
 ";
 
-            DataTable result1 = new DataTable();
-            DataSource.Query(sql, null, result1);
-            return result1;
+            DataTable result = new DataTable();
+            DataSource.Query(sql, null, result);
+            return result;
         }
 
     }
