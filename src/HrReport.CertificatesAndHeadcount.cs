@@ -231,7 +231,7 @@ Where A.insuranceType='2' And A.insuranceInfo in (1)
 			} 
 			catch
 			{
-				return outdt;
+				throw;
 			}
 		}
 
@@ -249,7 +249,7 @@ Where A.insuranceType='2' And A.insuranceInfo in (1)
 			} 
 			catch
 			{
-				return outdt;
+				throw;
 			}
 		}
 		public DataTable getMonthAveragePers(string departmentIds,string year)

@@ -774,7 +774,7 @@ left join system_paramValue d on b.business=d.paramValue and d.paramTypeId=10400
             }
             catch
             {
-                return dt;
+                throw;
             }
 
         }

@@ -83,6 +83,8 @@ left join system_paramvalue cdpv WITH(NOLOCK) on cd.IsCancleWorkNo = cdpv.paramv
 				}
 					
 			}
+			else
+				SQLstr += " WHERE 1=1 ";
 			SQLstr += (HttpContext.Current.Session["ManageDepartmentsID"]!=null && HttpContext.Current.Session["ManageDepartmentsID"].ToString().Trim().Length>0)?(" And Exists(Select 1 From System_UserDepartmentRight DR WITH(NOLOCK) Where DR.UserID="+SystemUsers.UserID+" And DR.DepartmentID=A.DepartmentID) \n"):string.Empty;
 			SQLstr += " And A.isDifficulty in (-1,1,2,3) ";
 			SQLstr += SystemUsers.OrderByType==1?" ORDER BY A.OrderID,B.OrderStr,c.orderId,ff.OrderID,gg.OrderID,A.workDate":" ORDER BY B.OrderStr,c.orderId,ff.OrderID,gg.OrderID,A.OrderID,A.workDate";
@@ -562,7 +564,7 @@ left join system_paramvalue cdpv WITH(NOLOCK) on cd.IsCancleWorkNo = cdpv.paramv
 			}
 			catch
 			{
-				return dt;
+				throw;
 			}
 		}
 
@@ -582,7 +584,7 @@ left join system_paramvalue cdpv WITH(NOLOCK) on cd.IsCancleWorkNo = cdpv.paramv
 			}
 			catch
 			{
-				return dt;
+				throw;
 			}
 		}
 
@@ -602,7 +604,7 @@ left join system_paramvalue cdpv WITH(NOLOCK) on cd.IsCancleWorkNo = cdpv.paramv
 			}
 			catch
 			{
-				return ds;
+				throw;
 			}
 		}
 
@@ -622,7 +624,7 @@ left join system_paramvalue cdpv WITH(NOLOCK) on cd.IsCancleWorkNo = cdpv.paramv
 			}
 			catch
 			{
-				return dt;
+				throw;
 			}
 		}
 
