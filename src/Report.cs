@@ -6,6 +6,7 @@ using COSystemLib.Base;
 using COSystemLib.Ado;
 using System.Web;
 using System.Net;
+using System.Text.RegularExpressions;
 
 namespace ReportManagerLib
 {
@@ -98,7 +99,7 @@ namespace ReportManagerLib
             }
             catch
             {
-                return dt;
+                return null;
             }
         }
         /// <summary>
@@ -117,7 +118,7 @@ namespace ReportManagerLib
                     if (s[i].Length > 0)
                     {
                         strProcName = strProcName + s[i] + " ";
-                        Proc = Proc.Replace(s[i], "");
+                        Proc = Proc.Remove(Proc.IndexOf(s[i]), s[i].Length);
                         break;
                     }
                 }
@@ -129,7 +130,7 @@ namespace ReportManagerLib
                     {
                         for (int j = 0; j < ParameterName.Length; j++)
                         { 
-                            Parameters[i] = Parameters[i].ToUpper().Replace(ParameterName[j].ToUpper(), ParameterValue[j]); 
+                            Parameters[i] = Regex.Replace(Parameters[i], Regex.Escape(ParameterName[j]), m => ParameterValue[j], RegexOptions.IgnoreCase); 
                         }
                         strProcName = strProcName + Parameters[i] + ",";
                     }
@@ -146,7 +147,7 @@ namespace ReportManagerLib
             }
             catch
             {
-                return dt;
+                return null;
             }
         }
 
@@ -537,6 +538,7 @@ namespace ReportManagerLib
                 {
                     string strparamter = arrayparamter[i];
                     string[] args = strparamter.Split('=');
+                    if (args.Length < 2) continue;
                     reportcontenttext = reportcontenttext.Replace(args[0], args[1]);
                 }
             }
