@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Security;
 using System.Text;
 using COSystemLib;
 using COSystemLib.Base;
@@ -39,7 +40,7 @@ namespace ReportManagerLib.ExcelReport
                     if (!isLeaf)
                     {
 
-                        dsNodeBuilder.Append(string.Format(projectTemp, name, tip));
+                        dsNodeBuilder.Append(string.Format(projectTemp, SecurityElement.Escape(name), SecurityElement.Escape(tip)));
                         //加入子节点
                         dsNodeBuilder.Append(GetChildDataSourceXml(dataSources, ID));
                         dsNodeBuilder.Append("</project>");
@@ -70,14 +71,14 @@ namespace ReportManagerLib.ExcelReport
 
                     if (!"".Equals(Params[i]))
                     {
-                        pString = pString + " para" + (i + 1) + "=\"" + ParamName[i] + "\" ";
+                        pString = pString + " para" + (i + 1) + "=\"" + SecurityElement.Escape(ParamName[i]) + "\" ";
                     }
 
                 }
             }
 
 
-            return string.Format(this.dsTemp, ID, pString, dataURL, descURL, name);
+            return string.Format(this.dsTemp, ID, pString, SecurityElement.Escape(dataURL), SecurityElement.Escape(descURL), SecurityElement.Escape(name));
         }
 
 
@@ -96,7 +97,7 @@ namespace ReportManagerLib.ExcelReport
                 bool isLeaf = PublicFuction.CNullToInt(dr["IsLeaf"]) == 1;
                 if (!isLeaf)
                 {
-                    sb.Append(string.Format(projectTemp, name, tip));
+                    sb.Append(string.Format(projectTemp, SecurityElement.Escape(name), SecurityElement.Escape(tip)));
                     //加入子节点
                     sb.Append(GetChildDataSourceXml(dt, ID));
                     sb.Append("</project>");
